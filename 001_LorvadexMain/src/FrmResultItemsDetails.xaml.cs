@@ -1,0 +1,19 @@
+using System.Windows;
+
+namespace LorvadexMain
+{
+    public partial class FrmResultItemsDetails : Window
+    {
+        /// <summary>
+        /// Window title, a tip line above, and the read-only text listing result items.
+        /// </summary>
+        public FrmResultItemsDetails(string frmTitle, string TipText, string Text)
+        {
+            InitializeComponent();
+            Title = frmTitle;
+            TitleLabel.Text = TipText;
+            ItemsListMemo.Text = Text;
+
+        }
+    }
+}

@@ -1,0 +1,593 @@
+using Microsoft.Office.Interop.Word;
+using Microsoft.Vbe.Interop;
+using AlbeDor;
+using Serilog;
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Runtime.InteropServices;
+
+using MsWord = Microsoft.Office.Interop.Word;
+
+namespace SynoZo.CoreAPI
+{
+    public partial class CoreAPIs
+    {
+        private readonly MsWord.Application mThisApp;
+        private readonly ILogger AppLogger;
+        private readonly AppBaseCtx BaseCtx;
+        private readonly string normalTempelatePath;
+
+        public CoreAPIs(MsWord.Application app, AppBaseCtx baseCtx)
+        {
+            mThisApp = app;
+            BaseCtx = baseCtx;
+            if (BaseCtx == null) 
+            {
+                Console.WriteLine(@"CoreAPIs: BaseCtx is null");
+            }
+            // A null baseCtx is written to the console but still throws here, so the object is
+            // never built without a logger.
+            AppLogger = baseCtx.AppLogger;
+            // The template path is read once here. If the normal template changes later, this
+            // value stays stale.
+            normalTempelatePath = mThisApp.NormalTemplate.FullName;
+        }
+
+        public string GetNormalTemplatePath()
+        {
+            return normalTempelatePath;
+        }
+
+        public bool IsNamedDocumentHasMacros(string docName, bool filterExt)
+        {
+            bool retValue = false;
+            Document item = null;
+            try
+            {
+                if (string.IsNullOrEmpty(docName))
+                {
+                    return retValue;
+                }
+                item = GetDocumentByName(docName);
+                if (item != null)
+                {
+                    if (string.IsNullOrEmpty(item.Name)) { return retValue; }
+                    // The extension is lowercased before the check, so ".DOCM" and ".docm" are
+                    // treated the same.
+                    if(filterExt && !Common.IsMacroDocumentWorkBook(Path.GetExtension(item.Name.ToLower())))
+                    {
+                        return retValue;
+                    }
+                    retValue = item.HasVBProject;
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "IsNamedDocumentHasMacro: {0}", docName);
+            }
+            return retValue;
+        }
+
+        public bool GetDocumentsBaseInfo(out Dictionary<string, DocumentBaseInfo> retBaseInfo)
+        {
+            bool retValue = false;
+            retBaseInfo = new Dictionary<string, DocumentBaseInfo>();
+            try
+            {
+                foreach (Document item in this.mThisApp.Documents)
+                {
+                    try
+                    {
+                        if (item == null) { continue; }
+                        string docName = item.Name.ToLower();
+                        // filterExt is true here, so only files with a macro-capable extension are
+                        // listed, even when another document has a VB project.
+                        if (!IsNamedDocumentHasMacros(docName, true))
+                        {
+                            continue;
+                        }
+                        DocumentBaseInfo temp = new DocumentBaseInfo
+                        {
+                            DocName = docName,
+                            DocFilePath = item.FullName,
+                            HasVBProjects = item.HasVBProject,
+                            VBModuleNameList = GetHasCodeVBAModules(item),
+                            VBAModulesFunctionsMap = GetVBACodeDefines(item)
+                        };
+                        // The key is the lowercased name. GetDocumentByName is later called with
+                        // this lowercased name, so its match rules decide whether the document is
+                        // found again.
+                        retBaseInfo[docName] = temp;
+                    }
+                    catch (Exception) { }
+                }
+                // The result is true once the loop finishes, even if every document was skipped.
+                retValue = true;
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "exception at: GetDocumentsBaseInfo");
+            }
+            return retValue;
+        }
+
+        public bool CloseDocument(string documentName)
+        {
+            bool retValue = false;
+            Document item = null;
+            try
+            {
+                // Alerts are turned off so that Close(false) discards changes without a save
+                // prompt. They are turned back on further down even if the close fails.
+                mThisApp.DisplayAlerts = WdAlertLevel.wdAlertsNone;
+                item = GetDocumentByName(documentName);
+                if (item != null)
+                {
+                    item.Close(false);
+                }
+
+                retValue = true;
+            }
+            catch (Exception)
+            {
+                AppLogger.Error($@"exception at: CloseDocument");
+            }
+            finally
+            {
+                if (item != null)
+                {
+                    // The COM reference is released so that the closed document's object can be
+                    // freed by the finalizer pass that follows.
+                    Marshal.ReleaseComObject(item);
+                }
+            }
+            // In case closing document failed, make best effort to continue.
+            GC.Collect();
+            GC.WaitForPendingFinalizers();
+            mThisApp.DisplayAlerts = WdAlertLevel.wdAlertsAll;
+            return retValue;
+        }
+
+        private Dictionary<string, FunctionDefine> ParseVBComponentFuncDefines(VBComponent itemVBcm)
+        {
+            Dictionary<string, FunctionDefine> retValue= null;
+            CodeModule codeModule = null;
+            try
+            {
+                if (string.IsNullOrEmpty(itemVBcm?.Name))
+                {
+                    AppLogger.Debug("skip no vba module name code\n");
+                    return null;
+                }
+                codeModule = itemVBcm.CodeModule;
+                // Modules with fewer than 5 lines are skipped here, matching the same limit in
+                // FindSignsInVBAModule.
+                if (codeModule.CountOfLines < 5) 
+                {
+                    AppLogger.Debug($"skip mini limit code module, module={itemVBcm.Name}, length={codeModule.CountOfLines}");
+                    return null;
+                }
+                int allCodeCount = codeModule.CountOfLines;
+                int declarationLinesCount = codeModule.CountOfDeclarationLines;
+                // When two or fewer lines follow the declarations, no procedure is assumed. For
+                // example 12 lines with 10 declaration lines gives 2, so the module is skipped.
+                if ((allCodeCount - declarationLinesCount) <= 2)
+                {
+                    AppLogger.Debug($"skip no functions module, module={itemVBcm.Name}, length={codeModule.CountOfLines}");
+                    return null;
+                }
+                AppLogger.Debug($"get functions define info, module={itemVBcm.Name}, length={codeModule.CountOfLines}");
+                // Scanning starts on the first line after the declaration section.
+                retValue = GetModuleVBAFunctionsDefines(codeModule, allCodeCount, declarationLinesCount+1);
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "parse vb component failed");
+            }
+            finally
+            { }
+            return retValue;
+        }
+
+        private Dictionary<string, Dictionary<string, FunctionDefine>> GetVBACodeDefines(Document dc)
+        {
+            Dictionary<string, Dictionary<string, FunctionDefine>> retValue = new Dictionary<string, Dictionary<string, FunctionDefine>>();
+            VBComponents arrayVBComponent = null;
+            try
+            {
+                if (!IsNamedDocumentHasMacros(dc?.Name, false))
+                {
+                    AppLogger.Debug("skip no vbproject document: " + dc?.Name);
+                    return retValue;
+                }
+                arrayVBComponent = dc.VBProject.VBComponents;
+                foreach (VBComponent itemVBcm in arrayVBComponent)
+                {
+                    Dictionary<string, FunctionDefine> tempDefine = ParseVBComponentFuncDefines(itemVBcm);
+                    if(tempDefine != null && tempDefine.Count > 0 )
+                    {
+                        // Keys use the component name as given, not lowercased, so lookups in
+                        // FindVBAModuleFunctionsDefines must use that exact case.
+                        retValue.Add(itemVBcm.Name, tempDefine);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Debug("exception  at GetVBACodeDefines \n" + ex.ToString());
+            }
+            finally
+            {
+            }
+            return retValue;
+        }
+
+        private Dictionary<string, FunctionDefine> GetModuleVBAFunctionsDefines(CodeModule module, int codeLength, int startLine)
+        {
+            Dictionary<string, FunctionDefine> codeDefines = new Dictionary<string, FunctionDefine>();
+            try
+            {
+                int codeIndex = startLine;
+                // Lines are numbered from 1. The loop stops before codeLength, so a procedure that
+                // starts on the last line is never recorded.
+                while (codeIndex < codeLength)
+                {
+                    // A line outside any procedure returns an empty name and the scan moves on one
+                    // line. Otherwise the scan jumps past the whole procedure.
+                    string proceName = module.get_ProcOfLine(codeIndex, out vbext_ProcKind kind);
+                    if (proceName == "")
+                    {
+                        codeIndex++;
+                        continue;
+                    }
+                    // The count includes comment and blank lines just above the procedure. Adding
+                    // it to a line inside the procedure can step over the start of the next
+                    // procedure.
+                    int nlengthProLine = module.get_ProcCountLines(proceName, kind);
+                    // This stores the first line of the procedure's span, which can be a leading
+                    // comment instead of the Sub or Function line.
+                    string protootype = module.Lines[codeIndex, 1];
+                    // Add throws when a name appears twice, for example a Property Get and Let
+                    // pair. The catch then returns only the procedures found before it.
+                    codeDefines.Add(proceName, new FunctionDefine { FuncName = proceName, FuncLength = nlengthProLine, 
+                        HasChineseChars = Common.HasChinease(proceName), FuncProtoType = protootype });
+                    codeIndex += nlengthProLine;
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Debug("exception  at GetModuleVBAFunctionsDefines \n" + ex.ToString());
+            }
+            return codeDefines;
+        }
+
+        private List<string> GetHasCodeVBAModules(Document dc)
+        {
+            List<string> hasVBAModules = new List<string>();
+            VBComponents arrayVBComponent = null;
+            try
+            {
+                if (!dc.HasVBProject || string.IsNullOrEmpty(dc.Name))
+                {
+                    AppLogger.Debug("skip no vbproject document: " + dc.Name);
+                    return hasVBAModules;
+                }
+                arrayVBComponent = dc.VBProject.VBComponents;
+                foreach (VBComponent itemVBcm in arrayVBComponent)
+                {
+                    if (!string.IsNullOrEmpty(itemVBcm.Name)) { 
+                        if (itemVBcm.CodeModule.CountOfLines > 0) 
+                        {
+                            hasVBAModules.Add(itemVBcm.Name.ToLower());
+                        }
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Debug("exception  at GetHasCodeVBAModules \n" + ex.ToString());
+            }
+            finally
+            {
+            }
+            return hasVBAModules;
+        }
+
+        public VBComponent GetVBComponentByName(Document dc, string componentName)
+        {
+            VBComponent retValue = null;
+            string modelName = componentName.ToLower();
+            try
+            {
+                foreach (VBComponent vBComponent in dc.VBProject.VBComponents)
+                {
+                    if(vBComponent != null &&  vBComponent.Name.ToLower() == modelName)
+                    {
+                        retValue = vBComponent;
+                        break;
+                    }
+                }
+            }
+            catch (Exception)
+            {
+                retValue = null;
+            }
+            return retValue;
+        }
+
+        private bool CleanVBAModulesInVBCompones(VBComponents allVBcms, List<string> vbaModuleList = null)
+        {
+            bool retValue = false;
+            try
+            {
+                if (allVBcms == null) { return retValue; }
+                // Components are removed from the same collection this loop walks. If the COM
+                // enumerator skips an entry or fails after a removal, the catch ends the pass and
+                // the modules not yet visited stay.
+                foreach (VBComponent itemVBcm in allVBcms)
+                {
+                    if (itemVBcm == null || string.IsNullOrEmpty(itemVBcm.Name)) { continue; }
+                    // Names are compared in lowercase, so vbaModuleList must hold lowercase names.
+                    // A null list selects every component, which is how the normal template is
+                    // cleaned.
+                    if (vbaModuleList != null && !vbaModuleList.Contains(itemVBcm.Name.ToLower())) {
+                        continue;
+                    }
+                    // The return value reports whether any selected component had more than one
+                    // line of code, not whether anything was removed. A document module with code
+                    // makes it true even though it is kept.
+                    if (itemVBcm.CodeModule.CountOfLines > 1)
+                    {
+                        retValue = true;
+                    }
+                    if (itemVBcm.Type == vbext_ComponentType.vbext_ct_StdModule)
+                    {
+                        // Only standard modules are removed. Class, form and document modules are
+                        // counted in the return value but stay in the project.
+                        allVBcms.Remove(itemVBcm);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "remove vba modules failed.");
+            }
+            finally
+            {
+            }
+            return retValue;
+        }
+
+        private bool RemoveVBAModule(string docName, List<string> vbaModuleNameList)
+        {
+            bool retValue = false;
+            try
+            {
+                Document documentVBA = GetDocumentByName(docName);
+                if (documentVBA == null) { return retValue; }
+                if(CleanVBAModulesInVBCompones(documentVBA.VBProject?.VBComponents, vbaModuleNameList))
+                {
+                    retValue = true;
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "cleandelete vbamodule failed, document=" + docName);
+            }
+            return retValue;
+        }
+
+        public bool RemoveVBAVirusInDocuments(List<MatchedSignature> hasVirusInfoList)
+        {
+            bool retValue = false;
+            try
+            {
+                if(hasVirusInfoList == null || hasVirusInfoList.Count<1) { return retValue; }
+
+                // 1.group vba modules with document file path
+                Dictionary<string, List<string>> filePathsVBANames = new Dictionary<string, List<string>>();
+                foreach (MatchedSignature itemMatchedResult in hasVirusInfoList)
+                {
+                    string docName1 = itemMatchedResult.DocName;
+                    string vbaModuleName=itemMatchedResult.VBAModuleName;
+                    // Matches are grouped by document, so each document is opened and cleaned
+                    // once, with all its flagged modules.
+                    if (filePathsVBANames.ContainsKey(docName1))
+                    {
+                        filePathsVBANames[docName1].Add(vbaModuleName);
+                    }
+                    else
+                    {
+                        filePathsVBANames.Add(docName1, new List<string>() { vbaModuleName });
+                    }
+                }
+
+                // 2.clean documents thes vba moudles.
+                foreach (KeyValuePair<string,List<string>> itemPair in filePathsVBANames)
+                {
+                    string docName = itemPair.Key;
+                    List<string> itemPairVal = itemPair.Value;
+                    if (RemoveVBAModule(docName, itemPairVal))
+                    {
+                        retValue= true;
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Information("exception at RemoveVBAMoules\n" + ex.StackTrace);
+            }
+            return retValue;
+        }
+
+        public List<FunctionDefine> FindVBAModuleFunctionsDefines(
+            Dictionary<string, DocumentBaseInfo> docsBaseInfoMap, string docName, String vbaModuleName,
+            List<string> funcNameList)
+        {
+            List<FunctionDefine> retValue = new List<FunctionDefine>();
+            try
+            {
+                // The ContainsKey check and TryGetValue do the same lookup twice; either one alone
+                // would be enough to guard the lookup.
+                if (!docsBaseInfoMap.ContainsKey(docName)) { 
+                    return retValue;
+                }
+                bool tempResult = false;
+                DocumentBaseInfo itemBaseInfo;
+                tempResult = docsBaseInfoMap.TryGetValue(docName, out itemBaseInfo);
+                if (!tempResult) { return retValue; }
+                if (!itemBaseInfo.HasVBProjects|| itemBaseInfo.VBModuleNameList == null || itemBaseInfo.VBAModulesFunctionsMap == null || itemBaseInfo.VBAModulesFunctionsMap.Count<1) {
+                    return retValue; 
+                }
+                Dictionary<string, FunctionDefine> moduleFunctions;
+                tempResult = itemBaseInfo.VBAModulesFunctionsMap.TryGetValue(vbaModuleName, out moduleFunctions);
+                if (!tempResult) { return retValue; }
+
+                // Names that are not found are skipped without notice, so the result can be
+                // shorter than funcNameList.
+                foreach (string itemFuncName in funcNameList)
+                {
+                    FunctionDefine temp;
+                    tempResult = moduleFunctions.TryGetValue(itemFuncName, out temp);
+                    if (tempResult)
+                    {
+                        retValue.Add(temp);
+                    }
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Information($"exception at NsQvdLW8d\n{ex.StackTrace}");
+            }
+            return retValue;
+        }
+
+        public List<bool> FindSignsInVBAModule(DocumentBaseInfo itemBaseInfo, string vbaModuleName, List<string> signsList)
+        {
+            List<bool> finedResult = new List<bool>();
+            try
+            {
+                if (!itemBaseInfo.HasVBProjects || itemBaseInfo.VBModuleNameList == null) { 
+                    return finedResult; 
+                }
+                Document navigateDoc = this.GetDocumentByName(itemBaseInfo.DocName);
+                if (navigateDoc == null || !navigateDoc.HasVBProject) {
+                    return finedResult;
+                }
+                VBComponents allVBcms;
+                CodeModule foundModuleCode = null;
+                allVBcms = navigateDoc.VBProject.VBComponents;
+                foreach (VBComponent vBComponent in allVBcms)
+                {
+                    // vbaModuleName comes from VBModuleNameList, which holds lowercased names, so
+                    // the component name is lowercased before the compare; a caller passing mixed
+                    // case finds nothing.
+                    if( vBComponent!=null && vBComponent.Name.ToLower() == vbaModuleName)
+                    {
+                        foundModuleCode = vBComponent.CodeModule;
+                        break;
+                    }
+                }
+                // If no component name matches, foundModuleCode stays null and this line throws,
+                // so the method returns whatever results were gathered, which is an empty list.
+                int allCodeCount = foundModuleCode.CountOfLines;
+                if(allCodeCount < 5){ return finedResult; }
+                // The result holds one flag per signature in signsList order, so a caller can map
+                // index i back to signature i.
+                foreach (string itemString in signsList)
+                {
+                    bool beFound = false;
+                    int iFoundModuleCodeStartLine = 1;
+                    int iFoundModuleCodeStartCol = 1;
+                    int iFoundModuleCodeEndLine = allCodeCount;
+                    // The end column takes the line count as its value, so on the last line the
+                    // search covers only that many characters; a signature that lies further right
+                    // on the last line is not found.
+                    int iFoundModuleCodeEndCol = allCodeCount;
+                    if (foundModuleCode.Find(itemString, ref iFoundModuleCodeStartLine, ref iFoundModuleCodeStartCol,
+                        ref iFoundModuleCodeEndLine, ref iFoundModuleCodeEndCol, false, false, false))
+                    {
+                        beFound = true;
+                    }
+                    finedResult.Add(beFound);
+                }
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Information(ex, $@"find signs failed.");
+            }
+            return finedResult;
+        }
+
+        public bool FindSignsInDocuments(
+            Dictionary<string, DocumentBaseInfo> docsBaseInfoMap, List<string> signsList,
+            out List<MatchedSignature> outMatchedResult)
+        {
+            bool retValue = false;
+            outMatchedResult = new List<MatchedSignature>();
+            if (docsBaseInfoMap == null || docsBaseInfoMap.Count < 1)
+            {
+                return retValue;
+            }
+
+            foreach (KeyValuePair<string, DocumentBaseInfo> itemPair in docsBaseInfoMap)
+            {
+                try
+                {
+                    DocumentBaseInfo itemDocBaseInfo = itemPair.Value;
+                    // The document is checked again because it may have been closed or cleaned
+                    // after the map was built.
+                    if(!IsNamedDocumentHasMacros(itemDocBaseInfo.DocName, false))
+                    {
+                        continue;
+                    }
+                    foreach (string itemVBAModuleName in itemDocBaseInfo.VBModuleNameList)
+                    {
+                        List<bool> searchResult = FindSignsInVBAModule(itemDocBaseInfo, itemVBAModuleName, signsList);
+                        // An empty list means the module was missing, too short, or the search
+                        // failed, and it is not reported.
+                        if (searchResult == null || searchResult.Count < 1) { continue; }
+                        // If any sign found, document is infected
+                        if (searchResult.Any(x => x))
+                        {
+                            outMatchedResult.Add(new MatchedSignature
+                            {
+                                DocName = itemDocBaseInfo.DocName,
+                                VBAModuleName = itemVBAModuleName,
+                                MatchResult = searchResult
+                            });
+                        }
+                    }
+                }
+                catch (Exception ex)
+                {
+                    AppLogger.Error(ex, $@"find signs in documents failed.");
+                }
+            }
+            // True only means the loop finished. Per-document failures are logged, and their
+            // matches are left out.
+            retValue = true;
+            return retValue;
+        }
+
+        public bool RemoveVBAVirusInNormalTemplate()
+        {
+            bool retValue = false;
+            try
+            {
+                // If the template has no VB project, nothing is removed and false is returned.
+                if (mThisApp?.NormalTemplate?.VBProject == null) { return retValue; }
+                retValue = CleanVBAModulesInVBCompones(mThisApp.NormalTemplate.VBProject.VBComponents);
+            }
+            catch (Exception ex)
+            {
+                AppLogger.Error(ex, "clean template virus failed.");
+            }
+            return retValue;
+        }
+
+
+    }
+}

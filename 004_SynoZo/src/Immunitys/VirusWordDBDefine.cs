@@ -1,0 +1,16 @@
+using System.Windows.Forms;
+using Microsoft.Office.Tools.Word;
+using Microsoft.VisualStudio.Tools.Applications.Runtime;
+using SynoZo.CoreAPI;
+
+namespace SynoZo.Immunitys
+{    
+    /// <summary>
+    /// One entry in the table of known virus names, pairing a display name with its identifier.
+    /// </summary>
+    public struct VirusWordDBDefine
+    {
+        public string VirusName;
+        public AlbeDor.VirusIDS VirusID;
+    }
+}
