@@ -471,6 +471,14 @@ namespace GRpcBase
 
         public void ExitCore()
         {
+            try
+            {
+                grpcServiceClient.ExitCore(new ReqCommon { ClientID = (int)LorvadexClientId });
+            }
+            catch (Exception e)
+            {
+                Console.WriteLine(string.Format("Error: {0}", e));
+            }
         }
 
         public void RestartCore()
