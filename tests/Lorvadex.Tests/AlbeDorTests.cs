@@ -1,6 +1,7 @@
 using System;
 using System.Collections.Generic;
 using System.IO;
+using System.Linq;
 using System.Windows.Forms;
 using AlbeDor;
 using Newtonsoft.Json;
@@ -69,7 +70,8 @@ namespace Lorvadex.Tests
         [Fact]
         public void SetDefaultScanModeSetsTheLocalEngineOnlyOutsideVbaMode()
         {
-            string iniFile = TestEnv.WriteIni("[AppSetting]", "TestEngType=0", "UserEngType=2");
+            TestEnv.Ini.WriteString("AppSetting", "TestEngType", "0");
+            TestEnv.Ini.WriteString("AppSetting", "UserEngType", "2");
             using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\16.0\ScanHostA\Security"))
                 key.SetValue("VBAWarnings", 1);
             var vbaCtx = new AppBaseCtx(GRpcBase.RpcBase.OAVWS_CLIENT_ID.CLIENT_ID_TESTSERVER, "TestAddin", "1.0", "ScanHostA", "16.0");
@@ -85,10 +87,26 @@ namespace Lorvadex.Tests
             addin.SetDefaultScanMode("ScanHostB", "TestEngType");
             addin.SetDefaultScanMode("ScanHostB", "UserEngType");
             addin.SetDefaultScanMode("ScanHostB", "NewEngType");
-            var section = new IniOperations(iniFile, TestEnv.Logger).ReadSection("AppSetting");
+            var section = TestEnv.Ini.ReadSection("AppSetting");
             Assert.Equal("1", section["TestEngType"]);
             Assert.Equal("2", section["UserEngType"]);
             Assert.Equal("1", section["NewEngType"]);
+        }
+
+        [Fact]
+        public void OfficeAddinTipWindowsOpenWithTheirContent()
+        {
+            var addin = new OfficeAddin(new AppBaseCtx(GRpcBase.RpcBase.OAVWS_CLIENT_ID.CLIENT_ID_TESTSERVER, "TestAddin", "1.0", "Excel", "16.0"));
+            addin.ShowSoonToExpireTipWindow(3);
+            addin.ShowGuardPluginDeadTipWindow("Synaptics 感染型病毒免疫器");
+            var forms = Application.OpenForms.Cast<Form>().ToList();
+            var expire = forms.OfType<AlbeDor.UIForms.FrmUnRegister>().Single();
+            Assert.Contains(expire.Controls.Cast<Control>(), c => c.Text == "软件将于3天后过期");
+            var about = forms.OfType<AlbeDor.UIForms.FrmAbout>().Single();
+            Assert.Contains(about.Controls.Cast<Control>(), c => c.Text == "Synaptics 感染型病毒免疫器");
+            Assert.Contains(about.Controls.Cast<Control>(), c => c is PictureBox p && p.Image != null);
+            expire.Close();
+            about.Close();
         }
 
         [Fact]

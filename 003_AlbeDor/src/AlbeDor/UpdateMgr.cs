@@ -224,6 +224,7 @@ namespace AlbeDor
                 mLogger.Information("download update package file");
                 using (HttpClient client = new HttpClient())
                 {
+                    System.IO.Directory.CreateDirectory(mDownDir);
                     // 获取已下载文件的大小
                     long existingSize = 0;
                     if (System.IO.File.Exists(mUpdateTempFile))
