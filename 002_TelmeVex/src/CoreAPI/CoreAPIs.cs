@@ -1,4 +1,3 @@
-using Microsoft.Office.Core;
 using Microsoft.Vbe.Interop;
 using AlbeDor;
 using Serilog;
@@ -271,7 +270,7 @@ namespace TelmeVex.CoreAPI
             }
             finally
             {
-                if (workBook != null)
+                if (workBook != null && Marshal.IsComObject(workBook))
                 {
                     // Releasing the COM reference and forcing a collection lets Excel drop its
                     // hold on the workbook, so its file can be deleted afterwards.

@@ -520,12 +520,12 @@ namespace TelmeVex.Immunitys
             try
             {
                 Workbook wb = mExcelApp.ActiveWorkbook;
-                if (!mAllWorkBooksBaseInfoMap.ContainsKey(wb.Name))
+                if (!mAllWorkBooksBaseInfoMap.ContainsKey(wb.Name.ToLower()))
                 {
                     return ret;
                 }
                 //workbook found, check if is virus.
-                CoreAPIs.WorkbookBaseInfo tmpBaseInfo = mAllWorkBooksBaseInfoMap[wb.Name];
+                CoreAPIs.WorkbookBaseInfo tmpBaseInfo = mAllWorkBooksBaseInfoMap[wb.Name.ToLower()];
                 if (tmpBaseInfo.HasVBProjects == false &&
                     tmpBaseInfo.HasXlm4Macros == false &&
                     tmpBaseInfo.HasAutoRunLabelNames == false)
@@ -667,11 +667,11 @@ namespace TelmeVex.Immunitys
             try
             {
                 Workbook wb = this.mExcelApp.ActiveWorkbook;
-                if (!this.mAllWorkBooksBaseInfoMap.ContainsKey(wb.Name))
+                if (!this.mAllWorkBooksBaseInfoMap.ContainsKey(wb.Name.ToLower()))
                 {
                     return ret;
                 }
-                CoreAPIs.WorkbookBaseInfo tmpBaseInfo = this.mAllWorkBooksBaseInfoMap[wb.Name];
+                CoreAPIs.WorkbookBaseInfo tmpBaseInfo = this.mAllWorkBooksBaseInfoMap[wb.Name.ToLower()];
                 if (!tmpBaseInfo.HasVBProjects || !tmpBaseInfo.HasXlm4Macros)
                 {
                     return ret;
