@@ -40,5 +40,8 @@ namespace AlbeDor
         MsexcelCopymodTrashGen,
         MsexcelGeneralTrashGen,
         MSExcelTrojanGeneric,
+        MswordNormalTemplateCopyGen,
+        MswordCodeInjectGen,
+        MswordModuleImportGen,
     }
 }

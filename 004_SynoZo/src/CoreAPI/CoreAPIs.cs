@@ -136,7 +136,7 @@ namespace SynoZo.CoreAPI
             }
             finally
             {
-                if (item != null)
+                if (item != null && Marshal.IsComObject(item))
                 {
                     // The COM reference is released so that the closed document's object can be
                     // freed by the finalizer pass that follows.

@@ -1,6 +1,4 @@
 using System.Windows.Forms;
-using Microsoft.Office.Tools.Word;
-using Microsoft.VisualStudio.Tools.Applications.Runtime;
 using SynoZo.CoreAPI;
 
 namespace SynoZo.Immunitys

@@ -1,0 +1,52 @@
+using System.Collections.Generic;
+using System.Linq;
+using AlbeDor;
+using SynoZo.CoreAPI;
+
+namespace SynoZo.Immunitys
+{
+    /// <summary>
+    /// 按特征码查找文档宏代码中的自我复制代码，找到后删除所在模块并清理 Normal 模板的标准模块。
+    /// </summary>
+    public class ImmunitysScanClean
+    {
+        /// <summary>
+        /// Signature → virus. The signatures are generic marks of macro code that copies itself into
+        /// the Normal template or into other projects.
+        /// </summary>
+        private static readonly Dictionary<string, VirusWordDBDefine> VirusSignsMap = new Dictionary<string, VirusWordDBDefine>
+        {
+            { "NormalTemplate.VBProject", new VirusWordDBDefine { VirusName = "MSWord.NormalCopy.gen", VirusID = VirusIDS.MswordNormalTemplateCopyGen } },
+            { ".AddFromString", new VirusWordDBDefine { VirusName = "MSWord.CodeInject.gen", VirusID = VirusIDS.MswordCodeInjectGen } },
+            { "VBComponents.Import", new VirusWordDBDefine { VirusName = "MSWord.ModuleImport.gen", VirusID = VirusIDS.MswordModuleImportGen } },
+        };
+
+        private readonly CoreAPIs mCoreAPIs;
+
+        public ImmunitysScanClean(CoreAPIs coreAPIs)
+        {
+            mCoreAPIs = coreAPIs;
+        }
+
+        /// <summary>
+        /// Scans the open documents; on a match, virus is the one of the first signature found, the
+        /// matched modules and the Normal template's standard modules are removed and cleaned tells
+        /// whether that removal did anything.
+        /// </summary>
+        public bool ScanCleanVirus(out VirusWordDBDefine virus, out bool cleaned)
+        {
+            virus = new VirusWordDBDefine { VirusID = VirusIDS.Notavirus };
+            cleaned = false;
+            var signs = VirusSignsMap.Keys.ToList();
+            if (!mCoreAPIs.GetDocumentsBaseInfo(out var docsBaseInfo) || !mCoreAPIs.FindSignsInDocuments(docsBaseInfo, signs, out var matched) || matched.Count < 1)
+            {
+                return false;
+            }
+            virus = VirusSignsMap[signs[matched[0].MatchResult.IndexOf(true)]];
+            bool docsCleaned = mCoreAPIs.RemoveVBAVirusInDocuments(matched);
+            bool templateCleaned = mCoreAPIs.RemoveVBAVirusInNormalTemplate();
+            cleaned = docsCleaned || templateCleaned;
+            return true;
+        }
+    }
+}

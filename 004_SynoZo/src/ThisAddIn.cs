@@ -1,0 +1,76 @@
+using System;
+using AlbeDor;
+using GRpcBase;
+using SynoZo.CoreAPI;
+using SynoZo.Immunitys;
+using Word = Microsoft.Office.Interop.Word;
+
+namespace SynoZo
+{
+    public static class Globals
+    {
+        public static ThisAddIn ThisAddIn { get; internal set; }
+    }
+
+    /// <summary>
+    /// Word 插件入口：宿主创建它并交给它 Application，启动时连接引擎、检查注册与插件状态，
+    /// 并在启动时和每次打开文档时查杀宏病毒。
+    /// </summary>
+    public class ThisAddIn
+    {
+        public const string AddinName = "LorvadexImmunityWordAddin";
+
+        public Word.Application Application { get; }
+        public AppBaseCtx BaseCtx { get; }
+        public OfficeAddin Addin { get; }
+        private ImmunitysScanClean Scanner;
+
+        public ThisAddIn(Word.Application application)
+        {
+            Application = application;
+            Globals.ThisAddIn = this;
+            string addinVer = GetType().Assembly.GetName().Version.ToString();
+            BaseCtx = new AppBaseCtx(RpcBase.OAVWS_CLIENT_ID.CLIENT_ID_OAVWORDADDINPLUGINS, AddinName, addinVer, "Word", Application.Version);
+            Addin = new OfficeAddin(BaseCtx);
+        }
+
+        public void ThisAddIn_Startup(object sender, EventArgs e)
+        {
+            BaseCtx.IsProtecting = Addin.ConnectCore();
+            if (Addin.IsCoreHasErrorNeedRepair())
+                return;
+            Addin.InitRegisteredInfo();
+            Addin.SetDefaultScanMode(BaseCtx.HostName, "WordCleanEngType");
+            if (Addin.IsRegisterSoontoExpire())
+                Addin.ShowSoonToExpireTipWindow(BaseCtx.DaysToExpire);
+            if (Addin.GetDeadGuardPlugin(out string deadPlugin))
+            {
+                Addin.ShowGuardPluginDeadTipWindow(deadPlugin);
+                Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_PluginsDeadStatusReport, new { plugin = deadPlugin });
+            }
+            Addin.ReportAddinActive(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectActiveReport);
+            Addin.SyncThisAddinStatus(AddinName);
+            Addin.GetProductRecommendInfo();
+            Addin.CheckAppUpdate(BaseCtx.HostName);
+
+            Scanner = new ImmunitysScanClean(new CoreAPIs(Application, BaseCtx));
+            ScanDocuments();
+            Application.DocumentOpen += doc => ScanDocuments();
+        }
+
+        public void ThisAddIn_Shutdown(object sender, EventArgs e)
+        {
+            BaseCtx.AppCancelTokenSource.Cancel();
+            Addin.Dispose();
+        }
+
+        private void ScanDocuments()
+        {
+            if (Scanner.ScanCleanVirus(out VirusWordDBDefine virus, out bool cleaned))
+            {
+                Addin.OnScanVirusComplated(true, virus.VirusName, cleaned);
+                Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectScanData, new { virus.VirusID, virus.VirusName, Cleaned = cleaned });
+            }
+        }
+    }
+}
