@@ -57,12 +57,12 @@ namespace LorvadexMain
             OfficeAppInfo officeApp = default;
             // An empty result from GetUserExcelWpsInfo is treated as success, meaning officeApp
             // was filled in.
-            if (string.IsNullOrEmpty(officeInfo.GetUserExcelWpsInfo(ref officeApp)))
+            if (string.IsNullOrEmpty(officeInfo.GetUserExcelWpsInfo(out officeApp)))
             {
                 var isInstalled = OfficeInfo.IsAddinInstalledFromReg("Excel");
                 // The add-in prompt is shown only for Microsoft Excel without the add-in, and is
                 // suppressed once the user sets the never-show flag.
-                if (officeApp.AppType == OfficeAppType.MicroSoft && !isInstalled)
+                if (officeApp.AppType == OfficeAppType.Excel && !isInstalled)
                 {
                     var neverTip = IniOp.ReadString("AppSetting", "NeverShowTipInstallOfficeAddin", "0");
                     if (neverTip != "1")
@@ -333,7 +333,7 @@ namespace LorvadexMain
                 RpcProto.RespConnect respConnect = null;
                 // The connect response supplies the engine version and registration data used
                 // below.
-                if (!scanCleanClient.Connect(LorvadexAppCtx.AppVer, ref respConnect))
+                if (!scanCleanClient.Connect(LorvadexAppCtx.AppVer, out respConnect))
                 {
                     errMsg = LangManager.GetStr("GetCoreServiceInfoFailed");
                     return (result, errMsg);

@@ -28,6 +28,10 @@ namespace LorvadexMain
 
         private void InitLang()
         {
+            Title = LangManager.GetStr("InstallAddinTitle");
+            NeverTipInstallOfficeAddinChk.Content = LangManager.GetStr("NeverTipInstallOfficeAddin");
+            InstallAddinBtn.Content = LangManager.GetStr("InstallAddin");
+            SkipInstallAddinBtn.Content = LangManager.GetStr("SkipInstallAddin");
         }
 
         private void SkipInstallAddinBtn_Click(object sender, RoutedEventArgs e)

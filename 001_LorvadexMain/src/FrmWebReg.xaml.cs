@@ -1,4 +1,3 @@
-using HandyControl.Tools.Extension;
 using AlbeDor;
 using LorvadexMain.Utils;
 using Serilog;

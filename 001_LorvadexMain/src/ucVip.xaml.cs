@@ -4,7 +4,6 @@ using AlbeDor;
 using System.Windows.Threading;
 using Newtonsoft.Json.Linq;
 using Serilog;
-using HandyControl.Controls;
 using Messagebox = System.Windows.MessageBox;
 using System.Windows.Media.Effects;
 using System.Web;

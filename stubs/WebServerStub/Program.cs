@@ -73,6 +73,16 @@ namespace WebServerStub
                     ReplyJson(ctx, new { code = 1, message = "Success", data = ProductList() });
                 else if (path == "/dalrorelurity/update_from_ui")
                     ReplyJson(ctx, UpdateAnswer(JsonConvert.DeserializeObject<Dictionary<string, string>>(body)));
+                else if (path == "/officesecurity/pay/PayRateInfo")
+                    ReplyJson(ctx, new { code = 1, message = "Success", data = File.ReadAllText(Path.Combine(DataDir, "payrates.json")) });
+                else if (path == "/officesecurity/pay/prepay")
+                    ReplyJson(ctx, new { code = 1, message = "Success", data = Prepay(JObject.Parse(body)) });
+                else if (path == "/officesecurity/user_register")
+                    ReplyJson(ctx, new { code = 0, message = "unpaid" });
+                else if (path == "/officesecurity/push_registered_info")
+                    ReplyJson(ctx, new { code = 0, message = "registration refused" });
+                else if (path == "/officesecurity/full_download")
+                    Download(ctx, Path.Combine(DataDir, JObject.Parse(File.ReadAllText(Path.Combine(DataDir, "release.json")))["package"].ToString()));
                 else if (path.StartsWith("/static/"))
                     Reply(ctx, 200, "image/png", BlankImage());
                 else if (path.StartsWith("/download/"))
@@ -95,6 +105,19 @@ namespace WebServerStub
                     if (item[key] != null && item[key].ToString().StartsWith("/"))
                         item[key] = BaseUrl + item[key];
             return products;
+        }
+
+        /// <summary>
+        /// An order for the posted plan: the payment page's uri is encrypted for MainCommon.EnDeCrypt
+        /// with the request's uuid and a new seed. Nothing is ever paid (the billing stand-in answers unpaid).
+        /// </summary>
+        private string Prepay(JObject request)
+        {
+            string orderId = Guid.NewGuid().ToString("N");
+            string seed = Guid.NewGuid().ToString("N").Substring(0, 8);
+            string uri = BaseUrl + "/officesecurity/pay/page?order=" + orderId + "&plan=" + request["data"]?["plan_type_id"];
+            byte[] encrypted = LorvadexMain.Utils.MainCommon.EnDeCrypt(request["uuid"]?.ToString(), seed, Encoding.UTF8.GetBytes(uri));
+            return JsonConvert.SerializeObject(new { unique_id = orderId, uri = Convert.ToBase64String(encrypted), seed, description = "stand-in order " + request["data"]?["plan_price"] });
         }
 
         /// <summary>UpdateInfo of the release when it is newer than any posted version, else an empty answer.</summary>

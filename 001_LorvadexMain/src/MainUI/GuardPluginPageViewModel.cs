@@ -1,4 +1,3 @@
-using HandyControl.Themes;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 using RpcProto;
@@ -8,7 +7,6 @@ using System.Windows;
 using System.Windows.Controls;
 using System.Windows.Controls.Primitives;
 using System.Windows.Media;
-using Window = HandyControl.Controls.Window;
 
 namespace LorvadexMain.MainUI
 {

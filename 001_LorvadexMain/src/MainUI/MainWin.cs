@@ -1,11 +1,6 @@
-using Common;
-using HandyControl.Controls;
 using AlbeDor;
-using LorvadexMain.Functions;
-using LorvadexMain.MainUI.Helper;
 using LorvadexMain.Utils;
 using System.Windows;
-using IPAndPortSetting = LorvadexMain.Other.IPAndPortSetting;
 
 namespace LorvadexMain.MainUI
 { 

@@ -1,4 +1,5 @@
 using System.ComponentModel;
+using System.Runtime.CompilerServices;
 
 namespace LorvadexMain.MainUI
 {
@@ -10,10 +11,10 @@ namespace LorvadexMain.MainUI
         public event PropertyChangedEventHandler PropertyChanged;
 
         /// <summary>
-        /// Callers pass the property name as a literal string, so renaming a property without
-        /// updating its string silently breaks the binding.
+        /// Callers pass the property name as a literal string, or leave it out inside a property's
+        /// setter, where the compiler supplies that property's name.
         /// </summary>
-        public void OnPropertyChanged(string propertyName)
+        public void OnPropertyChanged([CallerMemberName] string propertyName = null)
         {
             // Null-conditional invoke makes raising before any binding attaches a no-op.
             PropertyChanged?.Invoke(this, new PropertyChangedEventArgs(propertyName));

@@ -1,14 +1,11 @@
-using HandyControl.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
-using AlbeDor.RiskSwitch;
 using Serilog;
 using System.Collections.Generic;
 using System.Security.Principal;
 using System.Web;
 using System.Windows;
 using System.Windows.Media.TextFormatting;
-using static LorvadexMain.MainUI.ViewAccountPage;
 
 namespace LorvadexMain.Utils
 {
@@ -88,6 +85,21 @@ namespace LorvadexMain.Utils
             // than null.
             return JsonConvert.DeserializeObject<PaymentRateItem>(json);
         }
+    }
+
+    /// <summary>
+    /// 支付方式
+    /// </summary>
+    public struct PaymentMode
+    {
+        [JsonProperty("mode_id")]
+        public string ModeId { get; set; }
+
+        [JsonProperty("name")]
+        public string Name { get; set; }
+
+        [JsonProperty("enable")]
+        public bool Enable { get; set; }
     }
 
     /// <summary>

@@ -1,4 +1,3 @@
-using HandyControl.Data;
 using Newtonsoft.Json;
 using Newtonsoft.Json.Serialization;
 

@@ -1,0 +1,107 @@
+using System;
+using System.Drawing;
+using System.IO;
+using System.Security.Cryptography;
+using System.Text;
+using System.Threading.Tasks;
+using System.Windows.Media.Imaging;
+using AlbeDor;
+using GRpcBase;
+using Newtonsoft.Json;
+
+namespace LorvadexMain.Utils
+{
+    public enum CoreErrorNO
+    {
+        Ok = 0,
+        CoreOpenTimeout,
+        CoreBinNotExist,
+        CoreStartFailed,
+    }
+
+    public static class MainCommon
+    {
+        /// <summary>
+        /// Starts oavcore when it is not running, then connects to it at the ini's port.
+        /// </summary>
+        public static async Task<(CoreErrorNO, RpcBase)> RestartCoreService(BaseAppContext ctx)
+        {
+            if (!ctx.ExeMutexInfo.IsExeRunning("oavcore"))
+            {
+                string corePath = Path.Combine(ctx.AppDir, "oavcore.exe");
+                if (!File.Exists(corePath))
+                    return (CoreErrorNO.CoreBinNotExist, null);
+                if (!Common.RunApp(true, true, corePath, ""))
+                    return (CoreErrorNO.CoreStartFailed, null);
+            }
+            var client = new RpcBase(RpcBase.OAVWS_CLIENT_ID.CLIENT_ID_OAVMAIN, ctx.Logger);
+            if (!await client.StartRpcClientAsync(ctx.AppConfigIni, ctx.AppVer, 10))
+                return (CoreErrorNO.CoreOpenTimeout, null);
+            return (CoreErrorNO.Ok, client);
+        }
+
+        /// <summary>
+        /// Checks the registration content sent by the web server and saves it; null on success,
+        /// otherwise the reason it was refused.
+        /// </summary>
+        public static string ParseAndSaveWebRegInfo(string file, string content)
+        {
+            try
+            {
+                var info = JsonConvert.DeserializeObject<REGFILEBASEINFO>(content);
+                if (string.IsNullOrEmpty(info.Version))
+                    return "invalid register info: no version";
+                File.WriteAllText(file, content, Encoding.UTF8);
+                return null;
+            }
+            catch (Exception ex)
+            {
+                return "invalid register info: " + ex.Message;
+            }
+        }
+
+        /// <summary>
+        /// XORs the bytes with a key stream made from uuid and seed; the same call encrypts and decrypts.
+        /// </summary>
+        public static byte[] EnDeCrypt(string uuid, string seed, byte[] data)
+        {
+            var result = new byte[data.Length];
+            using (var sha = SHA256.Create())
+            {
+                byte[] key = sha.ComputeHash(Encoding.UTF8.GetBytes(uuid + "|" + seed));
+                byte[] block = null;
+                for (int i = 0; i < data.Length; i++)
+                {
+                    if (i % key.Length == 0)
+                        block = sha.ComputeHash(Combine(key, BitConverter.GetBytes(i / key.Length)));
+                    result[i] = (byte)(data[i] ^ block[i % key.Length]);
+                }
+            }
+            return result;
+        }
+
+        private static byte[] Combine(byte[] a, byte[] b)
+        {
+            var all = new byte[a.Length + b.Length];
+            a.CopyTo(all, 0);
+            b.CopyTo(all, a.Length);
+            return all;
+        }
+
+        public static BitmapImage Bitmap2BitmapImage(Bitmap bitmap)
+        {
+            var image = new BitmapImage();
+            using (var stream = new MemoryStream())
+            {
+                bitmap.Save(stream, System.Drawing.Imaging.ImageFormat.Png);
+                stream.Position = 0;
+                image.BeginInit();
+                image.CacheOption = BitmapCacheOption.OnLoad;
+                image.StreamSource = stream;
+                image.EndInit();
+            }
+            image.Freeze();
+            return image;
+        }
+    }
+}

@@ -1,0 +1,117 @@
+using System;
+using System.IO;
+using System.Linq;
+using System.Text;
+using System.Threading;
+using System.Threading.Tasks;
+using AlbeDor;
+using LorvadexMain.MainUI;
+using LorvadexMain.Utils;
+using Newtonsoft.Json;
+using Xunit;
+
+namespace Lorvadex.Tests
+{
+    public class MainProgramTests
+    {
+        private static BaseAppContext AppContext()
+        {
+            Assert.Null(Common.InitAppBaseContext("oavmain", "0001.00.00", 3, CancellationToken.None, false, out var ctx));
+            return ctx;
+        }
+
+        [Fact]
+        public async Task RestartCoreServiceConnectsOrTellsWhyNot()
+        {
+            var ctx = AppContext();
+            var (errNo, client) = await MainCommon.RestartCoreService(ctx);
+            Assert.Equal(CoreErrorNO.Ok, errNo);
+            Assert.True(client.Connect(ctx.AppVer, out var info));
+            Assert.Equal("1.0.0.0", info.ServerVer);
+
+            string flag = Path.Combine(Path.GetTempPath(), "lorvadex_oavcore.running");
+            File.Delete(flag);
+            try
+            {
+                Assert.Equal(CoreErrorNO.CoreBinNotExist, (await MainCommon.RestartCoreService(ctx)).Item1);
+            }
+            finally
+            {
+                new AppMutex.ExeMutex().SetExeRunningFlag("oavcore");
+            }
+            ctx.AppConfigIni.WriteString("general", "ConnCorePort", TestEnv.FreePort().ToString());
+            try
+            {
+                Assert.Equal(CoreErrorNO.CoreOpenTimeout, (await MainCommon.RestartCoreService(ctx)).Item1);
+            }
+            finally
+            {
+                ctx.AppConfigIni.WriteString("general", "ConnCorePort", TestEnv.EnginePort.ToString());
+            }
+        }
+
+        [Fact]
+        public async Task RegistrationWizardTalksToTheWebServer()
+        {
+            var ctx = AppContext();
+            var (ok, rates) = await Common.PostJsonAsync(ctx.WebServerHost + "/officesecurity/pay/PayRateInfo", new ReqClientCommon { Uuid = ctx.Uuid, AppVer = ctx.AppVer }.ToJson());
+            Assert.True(ok);
+            var define = PaymentRatesDefine.FromJson(rates.Data.ToString());
+            Assert.Equal("3", define.PayModeList["FD"].ModeId);
+            Assert.False(define.PayModeList["Qrcode"].Enable);
+            Assert.Equal(139, define.PayRates[1].Price);
+
+            var order = new ReqUserPrePayDefine { UserPhone = "13800000000", MachineId = ctx.MachineIDHash, PayModeId = "3", PlanTypeId = define.PayRates[0].PlanTypeId, PlanPrice = 29 };
+            var (prepayOk, prepay) = await Common.PostJsonAsync(ctx.WebServerHost + "/officesecurity/pay/prepay", new ReqClientCommon { Uuid = ctx.Uuid, AppVer = ctx.AppVer, Data = order }.ToJson());
+            Assert.True(prepayOk);
+            var info = RespPrepayInfo.FromJson(prepay.Data.ToString());
+            string uri = Encoding.UTF8.GetString(MainCommon.EnDeCrypt(ctx.Uuid, info.Seed, Convert.FromBase64String(info.Uri)));
+            Assert.StartsWith(ctx.WebServerHost + "/officesecurity/pay/page?order=" + info.UniqueId, uri);
+            Assert.NotEqual(uri, Encoding.UTF8.GetString(MainCommon.EnDeCrypt(ctx.Uuid + "x", info.Seed, Convert.FromBase64String(info.Uri))));
+
+            Assert.Equal(0, (await Common.PostJsonAsync(ctx.WebServerHost + "/officesecurity/user_register", new ReqClientCommon { Uuid = ctx.Uuid, Data = info.UniqueId }.ToJson())).Item2.Code);
+            Assert.Equal(0, (await Common.PostJsonAsync(ctx.WebServerHost + "/officesecurity/push_registered_info", new ReqClientCommon { Uuid = ctx.Uuid, Data = order }.ToJson())).Item2.Code);
+        }
+
+        [Fact]
+        public void ParseAndSaveWebRegInfoSavesOnlyValidContent()
+        {
+            string file = Path.Combine(TestEnv.NewDir(), "register.dat");
+            Assert.NotEmpty(MainCommon.ParseAndSaveWebRegInfo(file, "not json"));
+            Assert.NotEmpty(MainCommon.ParseAndSaveWebRegInfo(file, "{\"bind_device\":true}"));
+            Assert.False(File.Exists(file));
+            string content = JsonConvert.SerializeObject(new REGFILEBASEINFO { Version = "1", BindDevice = true, CustomerType = 2 });
+            Assert.True(string.IsNullOrEmpty(MainCommon.ParseAndSaveWebRegInfo(file, content)));
+            Assert.Equal(content, File.ReadAllText(file));
+        }
+
+        [Fact]
+        public void ArgsParserTakesTheRightClickScanPaths()
+        {
+            var args = new LorvadexMain.ArgsParser.ArgsParser(new[] { "-silent", "\"C:\\docs\\a.xls\"", "D:\\b.doc" });
+            Assert.Equal(ScanSourceID.RightMenuScan, args.ScanSource);
+            Assert.Equal(new[] { "C:\\docs\\a.xls", "D:\\b.doc" }, args.ScanPaths);
+            Assert.Equal(ScanSourceID.None, new LorvadexMain.ArgsParser.ArgsParser(new string[0]).ScanSource);
+        }
+
+        [Fact]
+        public void WorkResultClassificationSortsEachDataTypeAndClears()
+        {
+            var result = new WorkResultClassification();
+            Assert.True(result.AddClassification(ScanResultDataType.Virus, "v.xls", "Macro.Test"));
+            Assert.True(result.AddClassification(ScanResultDataType.Encrypted, "e.xls", ""));
+            Assert.True(result.AddClassification(ScanResultDataType.BadFile, "b.xls", ""));
+            Assert.True(result.AddClassification(ScanResultDataType.Suspicious, "s.xls", "Heuristic"));
+            Assert.False(result.AddClassification(ScanResultDataType.BigFile, "big.xls", ""));
+            Assert.False(result.AddClassification(ScanResultDataType.None, "n.xls", ""));
+            result.AddCleanFailedItem("f.xls");
+            Assert.Equal("Macro.Test", result.VirusList.Single().VirusName);
+            Assert.Equal(new[] { "f.xls" }, result.GetCleanFailedList());
+            foreach (var (type, file) in new[] { (ScanResultDataType.Encrypted, "e.xls"), (ScanResultDataType.BadFile, "b.xls"), (ScanResultDataType.Suspicious, "s.xls") })
+                Assert.Equal(new object[] { file }, result.GetClassification(type));
+            result.Clear();
+            Assert.Empty(result.VirusList);
+            Assert.Empty(result.GetCleanFailedList());
+        }
+    }
+}
