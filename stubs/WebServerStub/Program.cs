@@ -182,6 +182,7 @@ namespace WebServerStub
         private static void Reply(HttpListenerContext ctx, int status, string contentType, byte[] data)
         {
             ctx.Response.StatusCode = status;
+            ctx.Response.KeepAlive = false;
             ctx.Response.ContentType = contentType;
             ctx.Response.ContentLength64 = data.Length;
             ctx.Response.OutputStream.Write(data, 0, data.Length);
