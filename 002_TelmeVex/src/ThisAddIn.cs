@@ -35,22 +35,8 @@ namespace TelmeVex
 
         public void ThisAddIn_Startup(object sender, EventArgs e)
         {
-            BaseCtx.IsProtecting = Addin.ConnectCore();
-            if (Addin.IsCoreHasErrorNeedRepair())
+            if (!Addin.StartProtection("ExcelCleanEngType", RpcBase.FeedBackDataType.FeedBackDataType_ExcelAddinProtectActiveReport))
                 return;
-            Addin.InitRegisteredInfo();
-            Addin.SetDefaultScanMode(BaseCtx.HostName, "ExcelCleanEngType");
-            if (Addin.IsRegisterSoontoExpire())
-                Addin.ShowSoonToExpireTipWindow(BaseCtx.DaysToExpire);
-            if (Addin.GetDeadGuardPlugin(out string deadPlugin))
-            {
-                Addin.ShowGuardPluginDeadTipWindow(deadPlugin);
-                Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_PluginsDeadStatusReport, new { plugin = deadPlugin });
-            }
-            Addin.ReportAddinActive(RpcBase.FeedBackDataType.FeedBackDataType_ExcelAddinProtectActiveReport);
-            Addin.SyncThisAddinStatus(AddinName);
-            Addin.GetProductRecommendInfo();
-            Addin.CheckAppUpdate(BaseCtx.HostName);
 
             Scanner = new ImmunitysScanClean(BaseCtx);
             ScanWorkbooks();

@@ -36,22 +36,8 @@ namespace SynoZo
 
         public void ThisAddIn_Startup(object sender, EventArgs e)
         {
-            BaseCtx.IsProtecting = Addin.ConnectCore();
-            if (Addin.IsCoreHasErrorNeedRepair())
+            if (!Addin.StartProtection("WordCleanEngType", RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectActiveReport))
                 return;
-            Addin.InitRegisteredInfo();
-            Addin.SetDefaultScanMode(BaseCtx.HostName, "WordCleanEngType");
-            if (Addin.IsRegisterSoontoExpire())
-                Addin.ShowSoonToExpireTipWindow(BaseCtx.DaysToExpire);
-            if (Addin.GetDeadGuardPlugin(out string deadPlugin))
-            {
-                Addin.ShowGuardPluginDeadTipWindow(deadPlugin);
-                Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_PluginsDeadStatusReport, new { plugin = deadPlugin });
-            }
-            Addin.ReportAddinActive(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectActiveReport);
-            Addin.SyncThisAddinStatus(AddinName);
-            Addin.GetProductRecommendInfo();
-            Addin.CheckAppUpdate(BaseCtx.HostName);
 
             Scanner = new ImmunitysScanClean(new CoreAPIs(Application, BaseCtx));
             ScanDocuments();

@@ -1,6 +1,7 @@
 using System;
 using System.Drawing;
 using System.IO;
+using System.Linq;
 using System.Security.Cryptography;
 using System.Text;
 using System.Threading.Tasks;
@@ -73,19 +74,11 @@ namespace LorvadexMain.Utils
                 for (int i = 0; i < data.Length; i++)
                 {
                     if (i % key.Length == 0)
-                        block = sha.ComputeHash(Combine(key, BitConverter.GetBytes(i / key.Length)));
+                        block = sha.ComputeHash(key.Concat(BitConverter.GetBytes(i / key.Length)).ToArray());
                     result[i] = (byte)(data[i] ^ block[i % key.Length]);
                 }
             }
             return result;
-        }
-
-        private static byte[] Combine(byte[] a, byte[] b)
-        {
-            var all = new byte[a.Length + b.Length];
-            a.CopyTo(all, 0);
-            b.CopyTo(all, a.Length);
-            return all;
         }
 
         public static BitmapImage Bitmap2BitmapImage(Bitmap bitmap)

@@ -560,6 +560,32 @@ namespace AlbeDor
             }
         }
 
+        /// <summary>
+        /// The add-ins' start: connects the engine, checks registration and guard plugins, reports
+        /// the add-in active and starts the status sync, recommendation and update check. False when
+        /// the engine needs repair and the add-in must not go on.
+        /// </summary>
+        public Boolean StartProtection(string cleanEngTypeKeyName, RpcBase.FeedBackDataType activeReportType)
+        {
+            BaseCtx.IsProtecting = ConnectCore();
+            if (IsCoreHasErrorNeedRepair())
+                return false;
+            InitRegisteredInfo();
+            SetDefaultScanMode(BaseCtx.HostName, cleanEngTypeKeyName);
+            if (IsRegisterSoontoExpire())
+                ShowSoonToExpireTipWindow(BaseCtx.DaysToExpire);
+            if (GetDeadGuardPlugin(out string deadPlugin))
+            {
+                ShowGuardPluginDeadTipWindow(deadPlugin);
+                ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_PluginsDeadStatusReport, new { plugin = deadPlugin });
+            }
+            ReportAddinActive(activeReportType);
+            _ = SyncThisAddinStatus(BaseCtx.AddinName);
+            _ = GetProductRecommendInfo();
+            CheckAppUpdate(BaseCtx.HostName);
+            return true;
+        }
+
         public void CheckAppUpdate(string hostName)
         {
             UpdateMgr upMgr = null;
