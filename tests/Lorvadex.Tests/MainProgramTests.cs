@@ -95,6 +95,35 @@ namespace Lorvadex.Tests
         }
 
         [Fact]
+        public void ScanAnswersAreClassifiedByVerdictAndExtendType()
+        {
+            Assert.Equal(ScanResultDataType.Virus, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { WbgState = 2, VirusName = "Macro.Test.Marker" }));
+            Assert.Equal(ScanResultDataType.Suspicious, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { WbgState = 2, VirusName = "Heuristic.Macro.Test" }));
+            Assert.Equal(ScanResultDataType.Encrypted, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { ExtendType = 51 }));
+            Assert.Equal(ScanResultDataType.BadFile, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { ExtendType = 52 }));
+            Assert.Equal(ScanResultDataType.BigFile, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { ExtendType = 53 }));
+            Assert.Equal(ScanResultDataType.None, MainCommon.ClassifyScanAnswer(new RpcProto.RespScanFile { WbgState = 1, ExtendType = 50 }));
+        }
+
+        [Fact]
+        public void SettingsAreLoadedFromAndSavedToTheIni()
+        {
+            var ini = TestEnv.Ini;
+            ini.WriteString("AppSetting", "ScanShowBadFile", "1");
+            ini.WriteString("AppSetting", "TimerScanCleanHour", "14");
+            var settings = new SettingPageViewModel();
+            MainCommon.LoadSettings(ini, settings);
+            Assert.True(settings.ScanShowBadFile);
+            Assert.False(settings.ScanSpecialFiles);
+            Assert.Equal(14, settings.TimerScanCleanHour);
+            settings.ScanShowBadFile = false;
+            MainCommon.SaveSetting(ini, settings, "ScanShowBadFile");
+            MainCommon.SaveSetting(ini, settings, "TimerScanCleanHour");
+            Assert.Equal("0", ini.ReadString("AppSetting", "ScanShowBadFile", ""));
+            Assert.Equal("14", ini.ReadString("AppSetting", "TimerScanCleanHour", ""));
+        }
+
+        [Fact]
         public void WorkResultClassificationSortsEachDataTypeAndClears()
         {
             var result = new WorkResultClassification();

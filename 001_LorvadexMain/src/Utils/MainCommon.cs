@@ -8,7 +8,9 @@ using System.Threading.Tasks;
 using System.Windows.Media.Imaging;
 using AlbeDor;
 using GRpcBase;
+using LorvadexMain.MainUI;
 using Newtonsoft.Json;
+using RpcProto;
 
 namespace LorvadexMain.Utils
 {
@@ -79,6 +81,53 @@ namespace LorvadexMain.Utils
                 }
             }
             return result;
+        }
+
+        /// <summary>
+        /// The kind of an engine answer: black with a heuristic name is suspicious, black otherwise a
+        /// virus; the extend type marks encrypted, bad and big files.
+        /// </summary>
+        public static ScanResultDataType ClassifyScanAnswer(RespScanFile resp)
+        {
+            if (resp.WbgState == (int)FileWhiteBlackGrayStatus.Black)
+                return resp.VirusName.Contains("Heuristic") ? ScanResultDataType.Suspicious : ScanResultDataType.Virus;
+            switch ((FileExtendType)resp.ExtendType)
+            {
+                case FileExtendType.ExtendTypeEncrypted:
+                    return ScanResultDataType.Encrypted;
+                case FileExtendType.ExtendTypeBADFILE:
+                    return ScanResultDataType.BadFile;
+                case FileExtendType.ExtendTypeBigFile:
+                    return ScanResultDataType.BigFile;
+                default:
+                    return ScanResultDataType.None;
+            }
+        }
+
+        /// <summary>
+        /// Reads each setting from the ini's AppSetting section under its property name (bools as 1/0).
+        /// </summary>
+        public static void LoadSettings(IniOperations iniOp, SettingPageViewModel settings)
+        {
+            var saved = iniOp.ReadSection("AppSetting");
+            foreach (var prop in typeof(SettingPageViewModel).GetProperties())
+            {
+                if (!saved.TryGetValue(prop.Name, out string value))
+                    continue;
+                if (prop.PropertyType == typeof(bool))
+                    prop.SetValue(settings, value == "1");
+                else if (int.TryParse(value, out int number))
+                    prop.SetValue(settings, number);
+            }
+        }
+
+        /// <summary>
+        /// Writes the changed setting back to the ini's AppSetting section.
+        /// </summary>
+        public static void SaveSetting(IniOperations iniOp, SettingPageViewModel settings, string propertyName)
+        {
+            object value = typeof(SettingPageViewModel).GetProperty(propertyName).GetValue(settings);
+            iniOp.WriteString("AppSetting", propertyName, value is bool b ? (b ? "1" : "0") : value.ToString());
         }
 
         public static BitmapImage Bitmap2BitmapImage(Bitmap bitmap)
