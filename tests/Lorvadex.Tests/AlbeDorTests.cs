@@ -25,7 +25,7 @@ namespace Lorvadex.Tests
             pkg.Files.Add(new FileSumInfo { FileName = "b.dll", FilePath = "b.dll", MinSize = 50 });
             pkg.Files.Add(new FileSumInfo { FileName = "c.dll", FilePath = "c.dll", MinSize = 1 });
             File.WriteAllText(Path.Combine(dir, PackageParser.PACKAGE_FILE_NAME), JsonConvert.SerializeObject(pkg));
-            new PackageParser(dir).AppIntegrityIsBroken(out missing);
+            Assert.True(new PackageParser(dir).AppIntegrityIsBroken(out missing));
             Assert.Equal(new[] { "file size not match", "file not exist" }, missing.ConvertAll(m => m.ErrMsg));
 
             Assert.True(new PackageParser(TestEnv.NewDir()).AppIntegrityIsBroken(out _));
@@ -61,10 +61,37 @@ namespace Lorvadex.Tests
                 key.SetValue("LoadBehavior", 3);
             Assert.True(OfficeInfo.IsAddinInstalledFromReg("Excel"));
             Assert.False(OfficeInfo.IsAddinInstalledFromReg("PowerPoint"));
+            const string openKey = @"Excel.SheetMacroEnabled.12\shell\Open\command";
+            Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(@"Excel.SheetMacroEnabled.12", false);
             var info = new OfficeInfo(TestEnv.Logger);
             Assert.NotEqual("", info.GetUserExcelWpsInfo(out _));
             Assert.Equal("not found ms office app", info.GetMSOfficeFileMRU(out var mru));
             Assert.Empty(mru);
+
+            // the open command quotes the program and its argument; Word's MRU keys are missing
+            string excel = Path.Combine(TestEnv.NewDir(), "EXCEL.EXE");
+            File.Copy(typeof(OfficeInfo).Assembly.Location, excel);
+            using (var key = Microsoft.Win32.Registry.ClassesRoot.CreateSubKey(openKey))
+                key.SetValue("", "\"" + excel + "\" \"%1\"");
+            string cwd = Environment.CurrentDirectory;
+            Environment.CurrentDirectory = TestEnv.NewDir();
+            try
+            {
+                Directory.CreateDirectory("C:");
+                File.WriteAllText("C:/recent.xlsm", "x");
+                info = new OfficeInfo(TestEnv.Logger);
+                Assert.Equal("", info.GetUserExcelWpsInfo(out var app));
+                Assert.Equal(OfficeAppType.Excel, app.AppType);
+                using (var key = Microsoft.Win32.Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Office\" + app.AppVer + @".0\excel\File MRU"))
+                    key.SetValue("Item 1", "[F00000000][T01D9]*C:/recent.xlsm");
+                Assert.Equal("", info.GetMSOfficeFileMRU(out mru));
+                Assert.Equal(new[] { Path.GetFullPath("C:/recent.xlsm") }, mru);
+            }
+            finally
+            {
+                Environment.CurrentDirectory = cwd;
+                Microsoft.Win32.Registry.ClassesRoot.DeleteSubKeyTree(@"Excel.SheetMacroEnabled.12", false);
+            }
         }
 
         [Fact]
@@ -91,6 +118,7 @@ namespace Lorvadex.Tests
             Assert.Equal("1", section["TestEngType"]);
             Assert.Equal("2", section["UserEngType"]);
             Assert.Equal("1", section["NewEngType"]);
+            Assert.Equal((byte)'[', File.ReadAllBytes(Common.GetAppIniFilePath())[0]);
         }
 
         [Fact]

@@ -13,6 +13,7 @@ namespace AlbeDor
         private readonly string IniFilePath;
         private readonly Serilog.ILogger AppLogger;
         private static readonly object FileLock = new object();
+        private static readonly Encoding NoBomUtf8 = new UTF8Encoding(false);
 
         public IniOperations(string iniFilePath, Serilog.ILogger logger)
         {
@@ -67,7 +68,7 @@ namespace AlbeDor
                             if (string.Equals(line.Substring(0, line.IndexOf('=')).Trim(), key, StringComparison.OrdinalIgnoreCase))
                             {
                                 lines[i] = key + "=" + value;
-                                File.WriteAllLines(IniFilePath, lines, Encoding.UTF8);
+                                File.WriteAllLines(IniFilePath, lines, NoBomUtf8);
                                 return true;
                             }
                         }
@@ -79,7 +80,7 @@ namespace AlbeDor
                     }
                     lines.Insert(insertAt + 1, key + "=" + value);
                     Directory.CreateDirectory(Path.GetDirectoryName(Path.GetFullPath(IniFilePath)));
-                    File.WriteAllLines(IniFilePath, lines, Encoding.UTF8);
+                    File.WriteAllLines(IniFilePath, lines, NoBomUtf8);
                 }
                 return true;
             }

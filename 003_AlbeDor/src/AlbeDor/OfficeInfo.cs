@@ -53,7 +53,7 @@ namespace AlbeDor
                 if (officeOpenCommand.Contains("\""))
                 {
                     int index1 = officeOpenCommand.IndexOf("\"");
-                    int index2 = officeOpenCommand.LastIndexOf("\"");
+                    int index2 = officeOpenCommand.IndexOf("\"", index1 + 1);
                     officeAppPath = officeOpenCommand.Substring(index1 + 1, index2 - index1 - 1);
                 }
                 else
@@ -167,10 +167,10 @@ namespace AlbeDor
                 {
                     string readKey = string.Format(keyFormat, DocAppInfo.AppVer, officeType);
                     List<string> tmpList;
-                    msg = GetItemOfficeFileMRU(readKey, out tmpList);
-                    if (!string.IsNullOrEmpty(msg))
+                    string tmpMsg = GetItemOfficeFileMRU(readKey, out tmpList);
+                    if (!string.IsNullOrEmpty(tmpMsg))
                     {
-                        this.Applogger.Error(msg);
+                        this.Applogger.Error(tmpMsg);
                     }
                     else
                     {
@@ -186,10 +186,10 @@ namespace AlbeDor
                 {
                     string readKey = string.Format(keyFormat, DocAppInfo.AppVer, officeType);
                     List<string> tmpList;
-                    msg = GetItemOfficeUserMRU(readKey, out tmpList);
-                    if (!string.IsNullOrEmpty(msg))
+                    string tmpMsg = GetItemOfficeUserMRU(readKey, out tmpList);
+                    if (!string.IsNullOrEmpty(tmpMsg))
                     {
-                        this.Applogger.Error(msg);
+                        this.Applogger.Error(tmpMsg);
                     }
                     else
                     {

@@ -135,7 +135,7 @@ namespace AlbeDor
             try
             {
                 string result = GetIncorrectFileList(out missList);
-                if (result != "")
+                if (result != "" || missList.Count > 0)
                     isBroken = true;
             }
             catch (Exception ex)
