@@ -39,7 +39,7 @@ namespace SynoZo
             if (!Addin.StartProtection("WordCleanEngType", RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectActiveReport))
                 return;
 
-            Scanner = new ImmunitysScanClean(new CoreAPIs(Application, BaseCtx));
+            Scanner = new ImmunitysScanClean(new CoreAPIs(Application, BaseCtx), BaseCtx);
             ScanDocuments();
             Application.DocumentOpen += doc => ScanDocuments();
         }
@@ -57,6 +57,9 @@ namespace SynoZo
                 Addin.OnScanVirusComplated(true, virus.VirusName, cleaned);
                 Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectScanData, new { virus.VirusID, virus.VirusName, Cleaned = cleaned });
             }
+            var greyInfo = Scanner.GetDocumentsGreyMacrosInfo();
+            if (!string.IsNullOrEmpty(greyInfo.DocName))
+                Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectGrayQueryData, greyInfo);
         }
     }
 }

@@ -32,6 +32,8 @@ static class Program
         }
         Console.WriteLine("open workbooks: " + string.Join(", ", app.Workbooks.Cast<Workbook>().Select(w => w.Name)));
         Console.WriteLine("startup folder: " + string.Join(", ", Directory.GetFiles(app.StartupPath).Select(Path.GetFileName)));
+        Console.WriteLine("Excel stays open until a line (or the end) of standard input");
+        Console.ReadLine();
         addin.ThisAddIn_Shutdown(app, EventArgs.Empty);
     }
 }

@@ -25,6 +25,8 @@ static class Program
         foreach (Document doc in app.Documents)
             Console.WriteLine(doc.Name + " modules: " + Modules(doc.VBProject));
         Console.WriteLine("Normal template modules: " + Modules(app.NormalTemplate.VBProject));
+        Console.WriteLine("Word stays open until a line (or the end) of standard input");
+        Console.ReadLine();
         addin.ThisAddIn_Shutdown(app, EventArgs.Empty);
     }
 

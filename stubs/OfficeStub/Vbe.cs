@@ -111,12 +111,17 @@ namespace Microsoft.Vbe.Interop
             return "";
         }
 
-        public int get_ProcCountLines(string procName, vbext_ProcKind kind)
+        public int get_ProcCountLines(string procName, vbext_ProcKind kind) => FindProcedure(procName, kind).Count;
+
+        /// <summary>The line of the procedure's Sub, Function or Property statement.</summary>
+        public int get_ProcBodyLine(string procName, vbext_ProcKind kind) => FindProcedure(procName, kind).Body;
+
+        private Procedure FindProcedure(string procName, vbext_ProcKind kind)
         {
             var proc = Procedures().FirstOrDefault(p => string.Equals(p.Name, procName, StringComparison.OrdinalIgnoreCase) && p.Kind == kind);
             if (proc.Name == null)
                 throw new ArgumentException("Sub or Function not defined: " + procName);
-            return proc.Count;
+            return proc;
         }
 
         public void DeleteLines(int startLine, int count = 1)
@@ -156,6 +161,7 @@ namespace Microsoft.Vbe.Interop
             public string Name;
             public vbext_ProcKind Kind;
             public int Start;
+            public int Body;
             public int Count;
         }
 
@@ -176,6 +182,7 @@ namespace Microsoft.Vbe.Interop
                     Name = match.Groups[3].Value,
                     Kind = kind == "get" ? vbext_ProcKind.vbext_pk_Get : kind == "let" ? vbext_ProcKind.vbext_pk_Let : kind == "set" ? vbext_ProcKind.vbext_pk_Set : vbext_ProcKind.vbext_pk_Proc,
                     Start = blockStart,
+                    Body = i + 1,
                     Count = end + 2 - blockStart,
                 });
                 blockStart = end + 2;

@@ -16,7 +16,7 @@ namespace Lorvadex.Tests
     {
         private const string Results = "module RESULTS std\nSub Auto_Open()\n  Application.OnSheetActivate = \"results.xls!ck_files\"\nEnd Sub\nSub ck_files()\nEnd Sub\nend module\nonsheetactivate results.xls!ck_files";
         private const string Harmless = "sheet Sheet1\nmodule Module1 std\nOption Explicit\n\nSub Hello()\n  MsgBox \"hi\"\nEnd Sub\nend module";
-        private const string PatchTaobao = "module ThisWorkbook document\nSub OfficeCheck()\nEnd Sub\nSub runtimer()\nEnd Sub\nSub p2d()\nEnd Sub\nSub d2p()\nEnd Sub\nend module";
+        private const string PatchTaobao = "module ThisWorkbook document\nProperty Get Ver()\nEnd Property\nProperty Let Ver(v)\nEnd Property\nSub OfficeCheck()\nEnd Sub\nSub runtimer()\nEnd Sub\nSub p2d()\nEnd Sub\nSub d2p(): End Sub\nend module";
         private const string TrashSheet = "macrosheet Sheet2\ncell 1 1 =ERROR(FALSE)\ncell 2 1 =GOTO(A4)\ncell 3 1 =RUN(\"x\")\ncell 4 1 =FILE.CLOSE(FALSE)\ncell 5 1 =RETURN()\nname Auto_Activate Sheet2!$A$1";
 
         private class Host
@@ -86,16 +86,17 @@ namespace Lorvadex.Tests
         }
 
         [Theory]
-        [InlineData("Copymod.xls", "macrosheet Macro2\ncell 1 1 =ALERT(1)\nmodule copymod std\nSub copymod()\nEnd Sub\nend module", "MSExcel.CopyMod.gen cleaned")]
-        [InlineData("Trash.xls", "sheet Sheet1\n" + TrashSheet, "MSExcel.CopyMod_Trash.gen cleaned")]
-        [InlineData("Book.xlsm", PatchTaobao, "MSExcel.PatchTaobao.gen cleaned")]
-        [InlineData("Hook.xls", "sheet Sheet1\nonsheetactivate mypersonnel.xls!allocated", "MSExcel.KangaTang.gen cleaned")]
-        public void VbaModeFindsAndCleansEachVirusInTheActiveWorkbook(string name, string content, string expected)
+        [InlineData("Copymod.xls", "macrosheet Macro2\ncell 1 1 =ALERT(1)\nmodule copymod std\nSub copymod()\nEnd Sub\nend module", "MSExcel.CopyMod.gen cleaned", VirusIDS.MsexcelCopyModGen)]
+        [InlineData("Trash.xls", "sheet Sheet1\n" + TrashSheet, "MSExcel.CopyMod_Trash.gen cleaned", VirusIDS.MsexcelCopymodTrashGen)]
+        [InlineData("Book.xlsm", PatchTaobao, "MSExcel.PatchTaobao.gen cleaned", VirusIDS.MsexcelPatchtaobaoGen)]
+        [InlineData("Hook.xls", "sheet Sheet1\nonsheetactivate mypersonnel.xls!allocated", "MSExcel.KangaTang.gen cleaned", VirusIDS.MsexcelKangatangGen)]
+        public void VbaModeFindsAndCleansEachVirusInTheActiveWorkbook(string name, string content, string expected, VirusIDS id)
         {
             var host = NewHost(1, ("accelerate.xls", "sheet Sheet1"), ("mypersonnel.xls", "sheet Sheet1"));
             var wb = host.Open(name, content);
-            host.Start();
-            Assert.Equal(expected, host.Found.Single());
+            var result = new ImmunitysScanClean(host.Addin.BaseCtx).ScanCleanVirus();
+            Assert.Equal(expected, result.VirusName + (result.Cleaned ? " cleaned" : ""));
+            Assert.Equal(id, result.VirusID);
             Assert.Empty(wb.VBProject.VBComponents.Cast<VBComponent>().Where(c => c.CodeModule.CountOfLines > 0));
             Assert.Equal(0, wb.Names.Count);
             Assert.DoesNotContain(wb.Sheets.Cast<Worksheet>(), s => s.Name == "Sheet2");
@@ -149,13 +150,13 @@ namespace Lorvadex.Tests
         public void CoreApisMapProceduresAndRemoveStartupFilesNamesAndMacroSheets()
         {
             var host = NewHost(1, ("start.xls", "sheet Sheet1"));
-            host.Open("Code.xlsm", "module Module1 std\nOption Explicit\nDim x\n\nSub First()\n  x = 1\nEnd Sub\n\n' note\nPrivate Function Second(a)\n  Second = a\nEnd Function\nPublic Property Get Third()\nEnd Property\nend module\n" + TrashSheet);
+            host.Open("Code.xlsm", "module Module1 std\nOption Explicit\nDim x\n\nSub First()\n  x = 1\nEnd Sub\n\n' note\nPrivate Function Second(a)\n  Second = a\nEnd Function\nPublic Property Get Third()\nEnd Property\nPublic Property Let Third(v)\nEnd Property\nSub Last(): End Sub\nend module\n" + TrashSheet);
             var api = new CoreAPIs(host.App, host.Addin.BaseCtx);
             var info = api.GetWorkBooksBaseInfo();
             var procs = info["code.xlsm"].VBAModulesFunctionsMap["Module1"];
-            Assert.Equal(new[] { "First", "Second", "Third" }, procs.Keys);
+            Assert.Equal(new[] { "First", "Second", "Third", "Last" }, procs.Keys);
             Assert.Equal(new[] { 3, 5 }, new[] { procs["First"].FuncLength, procs["Second"].FuncLength });
-            Assert.Equal("Sub First()", procs["First"].FuncProtoType);
+            Assert.Equal(new[] { "Sub First()", "Private Function Second(a)", "Public Property Let Third(v)", "Sub Last(): End Sub" }, procs.Values.Select(p => p.FuncProtoType));
             Assert.True(info["start.xls"].IsXlStartWorkBook);
             Assert.Equal(new[] { "Sheet2" }, info["code.xlsm"].Xlm4MacroSheetNameList);
 

@@ -15,8 +15,8 @@ namespace Lorvadex.Tests
     public class WordAddinTests
     {
         private const string Infected = "module Spread std\nSub AutoOpen()\n  Dim code As String\n  code = ActiveDocument.VBProject.VBComponents(\"Spread\").CodeModule.Lines(1, 20)\n  NormalTemplate.VBProject.VBComponents.Add(1).CodeModule.AddFromString code\nEnd Sub\nend module\n"
-            + "module ThisDocument document\nSub Document_Open()\n  AutoOpen\nEnd Sub\n\nend module\nmodule Helper class\nPrivate x\nSub A()\nEnd Sub\nSub B()\nEnd Sub\nend module";
-        private const string Importer = "module Loader std\nSub AutoOpen()\n  Dim p\n  Set p = ActiveDocument.VBProject\n  p.VBComponents.Import \"x.bas\"\nEnd Sub\nend module";
+            + "module ThisDocument document\nSub Document_Open()\n  AutoOpen\nEnd Sub\n\nend module\nmodule Helper class\nPrivate x\nSub A()\nEnd Sub\n' note\nProperty Get B()\nEnd Property\nProperty Let B(v)\nEnd Property\nSub C(): End Sub\nend module";
+        private const string Importer = "module Loader std\nSub AutoOpen()\n  Load ActiveDocument.VBProject\nEnd Sub\n\nSub Load(p): p.VBComponents.Import \"x.bas\": End Sub\nend module";
         private const string Harmless = "module Tools std\nOption Explicit\n\nSub FormatAll()\n  Selection.WholeStory\nEnd Sub\nend module";
 
         private static (ApplicationClass app, string dir) NewWord()
@@ -57,7 +57,8 @@ namespace Lorvadex.Tests
             var (app, dir) = NewWord();
             var importer = Open(app, dir, "a.docm", Importer);
             var spread = Open(app, dir, "b.doc", Infected);
-            var scanner = new ImmunitysScanClean(new CoreAPIs(app, new ThisAddIn(app).BaseCtx));
+            var ctx = new ThisAddIn(app).BaseCtx;
+            var scanner = new ImmunitysScanClean(new CoreAPIs(app, ctx), ctx);
             Assert.True(scanner.ScanCleanVirus(out var virus, out bool cleaned));
             Assert.Equal(VirusIDS.MswordModuleImportGen, virus.VirusID);
             Assert.True(cleaned);
@@ -69,12 +70,20 @@ namespace Lorvadex.Tests
         public void ScannerLeavesHarmlessDocumentsAndSkipsOnesWithoutCode()
         {
             var (app, dir) = NewWord();
-            Open(app, dir, "Harmless.docm", Harmless);
-            Open(app, dir, "Plain.docx", "");
             Open(app, dir, "Short.docm", "module Short std\nSub A()\n  NormalTemplate.VBProject.Name\nEnd Sub\nend module");
-            var scanner = new ImmunitysScanClean(new CoreAPIs(app, new ThisAddIn(app).BaseCtx));
+            Open(app, dir, "Plain.docx", "");
+            Open(app, dir, "Harmless.docm", Harmless);
+            var ctx = new ThisAddIn(app).BaseCtx;
+            ctx.VbaWarningLevel = 3;
+            var scanner = new ImmunitysScanClean(new CoreAPIs(app, ctx), ctx);
+            Assert.Equal("", scanner.GetDocumentsGreyMacrosInfo().DocName);
             Assert.False(scanner.ScanCleanVirus(out var virus, out _));
             Assert.Equal(VirusIDS.Notavirus, virus.VirusID);
+            var grey = scanner.GetDocumentsGreyMacrosInfo();
+            Assert.Equal("harmless.docm", grey.DocName);
+            Assert.Equal(3, grey.VBALevel);
+            Assert.True(grey.HasVBProjects);
+            Assert.Equal("Sub FormatAll()", grey.VBAModulesFunctionsMap["Tools"]["FormatAll"].FuncProtoType);
             Assert.Equal(new[] { "NormalMod", "ThisDocument" }, Modules(app.NormalTemplate.VBProject));
         }
 
@@ -89,12 +98,11 @@ namespace Lorvadex.Tests
             var doc = info["infected.docm"];
             Assert.Equal(new[] { "spread", "thisdocument", "helper" }, doc.VBModuleNameList);
             var procs = api.FindVBAModuleFunctionsDefines(info, "infected.docm", "Helper", new List<string> { "A", "B", "C" });
-            Assert.Equal(new[] { "A", "B" }, procs.Select(p => p.FuncName));
-            Assert.Equal("Sub A()", procs[0].FuncProtoType);
+            Assert.Equal(new[] { "Sub A()", "Property Let B(v)", "Sub C(): End Sub" }, procs.Select(p => p.FuncProtoType));
             Assert.Equal(new[] { false, true, false }, api.FindSignsInVBAModule(doc, "spread", new List<string> { "Kill ", ".addfromstring", "NoSuch" }));
             Assert.Empty(api.FindSignsInVBAModule(doc, "thisdocument", new List<string> { "AutoOpen" }));
 
-            Assert.True(api.RemoveVBAVirusInDocuments(new List<MatchedSignature> { new MatchedSignature { DocName = "infected.docm", VBAModuleName = "thisdocument" }, new MatchedSignature { DocName = "infected.docm", VBAModuleName = "helper" } }));
+            Assert.False(api.RemoveVBAVirusInDocuments(new List<MatchedSignature> { new MatchedSignature { DocName = "infected.docm", VBAModuleName = "thisdocument" }, new MatchedSignature { DocName = "infected.docm", VBAModuleName = "helper" } }));
             Assert.Equal(new[] { "Spread", "ThisDocument", "Helper" }, Modules(api.GetDocumentByName("INFECTED.docm").VBProject));
             Assert.True(api.CloseDocument("infected.docm"));
             Assert.Equal(0, app.Documents.Count);

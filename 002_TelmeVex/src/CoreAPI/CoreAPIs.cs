@@ -445,9 +445,7 @@ namespace TelmeVex.CoreAPI
             Dictionary<string, FunctionDefine> FuncsMap = new Dictionary<string, FunctionDefine>();
             try
             {
-                // The bound is exclusive, so the last line of the module is never asked for its
-                // procedure.
-                for (int lineIndex = startLine; lineIndex < codeLength;)
+                for (int lineIndex = startLine; lineIndex <= codeLength;)
                 {
                     //获取每行代码， 获取函数准确的长度，返回了准确的代码长度和调用语句， 忽略empty函数
                     string funcName = module.get_ProcOfLine(lineIndex, out vbext_ProcKind pOut);
@@ -457,9 +455,8 @@ namespace TelmeVex.CoreAPI
                         continue;
                     }
                     int functionLength = module.get_ProcCountLines(funcName, pOut);
-                    // Stores the text of the current line, where the procedure was first found, as
-                    // its prototype.
-                    string funcProtoType = module[lineIndex, 1];
+                    // The procedure's declaration line is its prototype.
+                    string funcProtoType = module[module.get_ProcBodyLine(funcName, pOut), 1];
                     FunctionDefine functionDefine = new FunctionDefine
                     {
                         FuncName = funcName,
@@ -467,9 +464,8 @@ namespace TelmeVex.CoreAPI
                         HasChineseChars = Common.HasChinease(funcName),
                         FuncProtoType = funcProtoType
                     };
-                    // Add throws on a name that is already in the map, such as a Property Get and
-                    // Let pair. The catch below then returns the procedures collected so far.
-                    FuncsMap.Add(funcName, functionDefine);
+                    // A Property Get and Let pair shares one name; the later one is kept.
+                    FuncsMap[funcName] = functionDefine;
                     // Jumping ahead by the procedure's line count lands the scan on the line right
                     // after that procedure.
                     lineIndex += functionLength;

@@ -683,7 +683,7 @@ namespace TelmeVex.Immunitys
                 {
                     return ret;
                 }
-                ret.VirusID = VirusIDS.MsexcelTodoleGen;
+                ret.VirusID = VirusXlStartDBDefinesMap[InStartupFilName].VirusID;
                 ret.VirusName = inVirusName;
                 ret.Description = "防御状态: 已防御";
                 SetStatusBarText(string.Format("发现病毒:{0}, 清除病毒中...", ret.VirusName));

@@ -230,9 +230,8 @@ namespace SynoZo.CoreAPI
             try
             {
                 int codeIndex = startLine;
-                // Lines are numbered from 1. The loop stops before codeLength, so a procedure that
-                // starts on the last line is never recorded.
-                while (codeIndex < codeLength)
+                // Lines are numbered from 1; the last line is codeLength.
+                while (codeIndex <= codeLength)
                 {
                     // A line outside any procedure returns an empty name and the scan moves on one
                     // line. Otherwise the scan jumps past the whole procedure.
@@ -246,13 +245,11 @@ namespace SynoZo.CoreAPI
                     // it to a line inside the procedure can step over the start of the next
                     // procedure.
                     int nlengthProLine = module.get_ProcCountLines(proceName, kind);
-                    // This stores the first line of the procedure's span, which can be a leading
-                    // comment instead of the Sub or Function line.
-                    string protootype = module.Lines[codeIndex, 1];
-                    // Add throws when a name appears twice, for example a Property Get and Let
-                    // pair. The catch then returns only the procedures found before it.
-                    codeDefines.Add(proceName, new FunctionDefine { FuncName = proceName, FuncLength = nlengthProLine, 
-                        HasChineseChars = Common.HasChinease(proceName), FuncProtoType = protootype });
+                    // The procedure's declaration line is its prototype.
+                    string protootype = module.Lines[module.get_ProcBodyLine(proceName, kind), 1];
+                    // A Property Get and Let pair shares one name; the later one is kept.
+                    codeDefines[proceName] = new FunctionDefine { FuncName = proceName, FuncLength = nlengthProLine, 
+                        HasChineseChars = Common.HasChinease(proceName), FuncProtoType = protootype };
                     codeIndex += nlengthProLine;
                 }
             }
@@ -335,18 +332,12 @@ namespace SynoZo.CoreAPI
                     if (vbaModuleList != null && !vbaModuleList.Contains(itemVBcm.Name.ToLower())) {
                         continue;
                     }
-                    // The return value reports whether any selected component had more than one
-                    // line of code, not whether anything was removed. A document module with code
-                    // makes it true even though it is kept.
-                    if (itemVBcm.CodeModule.CountOfLines > 1)
-                    {
-                        retValue = true;
-                    }
                     if (itemVBcm.Type == vbext_ComponentType.vbext_ct_StdModule)
                     {
-                        // Only standard modules are removed. Class, form and document modules are
-                        // counted in the return value but stay in the project.
+                        // Only standard modules are removed, and only their removal counts as
+                        // cleaned. Class, form and document modules stay in the project.
                         allVBcms.Remove(itemVBcm);
+                        retValue = true;
                     }
                 }
             }
@@ -502,10 +493,8 @@ namespace SynoZo.CoreAPI
                     int iFoundModuleCodeStartLine = 1;
                     int iFoundModuleCodeStartCol = 1;
                     int iFoundModuleCodeEndLine = allCodeCount;
-                    // The end column takes the line count as its value, so on the last line the
-                    // search covers only that many characters; a signature that lies further right
-                    // on the last line is not found.
-                    int iFoundModuleCodeEndCol = allCodeCount;
+                    // An end column of -1 is the end of the last line.
+                    int iFoundModuleCodeEndCol = -1;
                     if (foundModuleCode.Find(itemString, ref iFoundModuleCodeStartLine, ref iFoundModuleCodeStartCol,
                         ref iFoundModuleCodeEndLine, ref iFoundModuleCodeEndCol, false, false, false))
                     {

@@ -22,10 +22,13 @@ namespace SynoZo.Immunitys
         };
 
         private readonly CoreAPIs mCoreAPIs;
+        private readonly AppBaseCtx BaseCtx;
+        private Dictionary<string, DocumentBaseInfo> mDocsBaseInfo;
 
-        public ImmunitysScanClean(CoreAPIs coreAPIs)
+        public ImmunitysScanClean(CoreAPIs coreAPIs, AppBaseCtx baseCtx)
         {
             mCoreAPIs = coreAPIs;
+            BaseCtx = baseCtx;
         }
 
         /// <summary>
@@ -38,7 +41,7 @@ namespace SynoZo.Immunitys
             virus = new VirusWordDBDefine { VirusID = VirusIDS.Notavirus };
             cleaned = false;
             var signs = VirusSignsMap.Keys.ToList();
-            if (!mCoreAPIs.GetDocumentsBaseInfo(out var docsBaseInfo) || !mCoreAPIs.FindSignsInDocuments(docsBaseInfo, signs, out var matched) || matched.Count < 1)
+            if (!mCoreAPIs.GetDocumentsBaseInfo(out mDocsBaseInfo) || !mCoreAPIs.FindSignsInDocuments(mDocsBaseInfo, signs, out var matched) || matched.Count < 1)
             {
                 return false;
             }
@@ -47,6 +50,24 @@ namespace SynoZo.Immunitys
             bool templateCleaned = mCoreAPIs.RemoveVBAVirusInNormalTemplate();
             cleaned = docsCleaned || templateCleaned;
             return true;
+        }
+
+        /// <summary>
+        /// Reports the macro details of an open macro document with a VB project, as the last scan
+        /// listed them (GetDocumentsBaseInfo lists only those); if several are open, the last one
+        /// listed is reported. Without one the name is empty.
+        /// </summary>
+        public DocumentFileReportBase GetDocumentsGreyMacrosInfo()
+        {
+            var ret = new DocumentFileReportBase { DocName = "" };
+            foreach (DocumentBaseInfo info in mDocsBaseInfo?.Values ?? Enumerable.Empty<DocumentBaseInfo>())
+            {
+                ret.DocName = info.DocName;
+                ret.VBALevel = BaseCtx.VbaWarningLevel;
+                ret.HasVBProjects = info.HasVBProjects;
+                ret.VBAModulesFunctionsMap = info.VBAModulesFunctionsMap;
+            }
+            return ret;
         }
     }
 }
