@@ -69,8 +69,11 @@ namespace LorvadexMain
                     {
                         //install addin tip
                         var frmInstallAddin = new FrmInstallAddin(LorvadexAppCtx);
-                        // Modal, so the add-in prompt finishes before the splash screen appears.
+                        // Modal, so the add-in prompt finishes before the splash screen appears. It is
+                        // the only window then, so closing it must not shut the application down.
+                        ShutdownMode = ShutdownMode.OnExplicitShutdown;
                         frmInstallAddin.ShowDialog();
+                        ShutdownMode = ShutdownMode.OnLastWindowClose;
                     }
                 }
             }
@@ -141,7 +144,7 @@ namespace LorvadexMain
 
         private void UnInitAppAndExit()
         {
-            LorvadexAppCtx.ExeMutexInfo?.RemoveExeRunningFlag();
+            LorvadexAppCtx?.ExeMutexInfo?.RemoveExeRunningFlag();
             ThisApp.Shutdown();
         }
 

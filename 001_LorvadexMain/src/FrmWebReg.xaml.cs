@@ -499,6 +499,8 @@ namespace LorvadexMain
             var task = RequestPrepay(UserPrePayInfo);
             task.ContinueWith(t =>
             {
+                // Next is enabled again whatever the outcome, so the user can retry after an error.
+                SetNextPayPanelBtnEnable(true);
                 // RequestPrepay catches its own exceptions, so errors normally arrive as a
                 // non-empty message in the result rather than as a faulted task.
                 if (t.IsFaulted)
@@ -525,8 +527,6 @@ namespace LorvadexMain
                 // PayUniqueId must be set before polling starts, because the request object in
                 // TickerQueryPayStatus captures its value when it is built.
                 PayUniqueId = prepayInfo.UniqueId;
-                // Next is re-enabled only on success. After an error it stays disabled.
-                SetNextPayPanelBtnEnable(true);
                 // Polling starts one second after the prepay page is prepared and runs unawaited.
                 // Its outcome reaches the user only through the success dialog or the log.
                 Task.Delay(1000).ContinueWith(_ =>

@@ -1,12 +1,14 @@
 using System;
 using System.IO;
 using System.Linq;
+using System.Runtime.CompilerServices;
 using System.Text;
 using System.Threading;
 using System.Threading.Tasks;
 using AlbeDor;
 using LorvadexMain.MainUI;
 using LorvadexMain.Utils;
+using Microsoft.Win32;
 using Newtonsoft.Json;
 using Xunit;
 
@@ -16,6 +18,7 @@ namespace Lorvadex.Tests
     {
         private static BaseAppContext AppContext()
         {
+            _ = TestEnv.WebHost; // the test ini first, whichever test runs first
             Assert.Null(Common.InitAppBaseContext("oavmain", "0001.00.00", 3, CancellationToken.None, false, out var ctx));
             return ctx;
         }
@@ -121,7 +124,37 @@ namespace Lorvadex.Tests
             MainCommon.SaveSetting(ini, settings, "TimerScanCleanHour");
             Assert.Equal("0", ini.ReadString("AppSetting", "ScanShowBadFile", ""));
             Assert.Equal("14", ini.ReadString("AppSetting", "TimerScanCleanHour", ""));
+
+            var day = new DateTime(2026, 12, 13);
+            Assert.False(MainCommon.IsTimerScanCleanDue(settings, day.AddHours(14.5), day.AddDays(-1)));
+            settings.TimerScanClean = true;
+            Assert.True(MainCommon.IsTimerScanCleanDue(settings, day.AddHours(14.5), day.AddDays(-1)));
+            Assert.False(MainCommon.IsTimerScanCleanDue(settings, day.AddHours(14.5), day));
+            Assert.False(MainCommon.IsTimerScanCleanDue(settings, day.AddHours(15), day.AddDays(-1)));
+
+            const string run = @"Software\Microsoft\Windows\CurrentVersion\Run";
+            settings.RightMenuScan = settings.AutoStartOnSystemStartup = true;
+            MainCommon.ApplyShellSettings(settings, "/opt/lorvadex/LorvadexMain.exe", "Scan with Lorvadex");
+            foreach (string type in new[] { "*", "Directory" })
+                Assert.Equal("\"/opt/lorvadex/LorvadexMain.exe\" \"%1\"", Registry.CurrentUser.OpenSubKey(@"Software\Classes\" + type + @"\shell\LorvadexScan\command").GetValue(""));
+            Assert.Equal("\"/opt/lorvadex/LorvadexMain.exe\"", Registry.CurrentUser.OpenSubKey(run).GetValue("LorvadexMain"));
+            settings.RightMenuScan = settings.AutoStartOnSystemStartup = false;
+            MainCommon.ApplyShellSettings(settings, "/opt/lorvadex/LorvadexMain.exe", "Scan with Lorvadex");
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Classes\*\shell\LorvadexScan"));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(@"Software\Classes\Directory\shell\LorvadexScan"));
+            Assert.Null(Registry.CurrentUser.OpenSubKey(run).GetValue("LorvadexMain"));
         }
+
+        [Fact]
+        public void LanguageTextsWithPlaceholdersFormat()
+        {
+            string dir = Path.Combine(Path.GetDirectoryName(SourceFile()), "..", "..", "001_LorvadexMain", "src", "Language");
+            foreach (string file in Directory.GetFiles(dir, "*.xaml"))
+                foreach (string text in System.Xml.Linq.XDocument.Load(file).Root.Elements().Select(e => e.Value).Where(t => t.Contains("{0}")))
+                    Assert.DoesNotContain("{", string.Format(text, 1, 2, 3, 4));
+        }
+
+        private static string SourceFile([CallerFilePath] string path = "") => path;
 
         [Fact]
         public void WorkResultClassificationSortsEachDataTypeAndClears()

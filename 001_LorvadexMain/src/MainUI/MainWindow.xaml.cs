@@ -33,6 +33,7 @@ namespace LorvadexMain.MainUI
         private readonly ObservableCollection<GuardPluginViewInfo> GuardPlugins = new ObservableCollection<GuardPluginViewInfo>();
         private readonly WorkResultClassification WorkResults = new WorkResultClassification();
         private CancellationTokenSource WorkCancelSrc = new CancellationTokenSource();
+        private DateTime TimerScanCleanDay;
 
         private RpcBase ScanCleanClient => ServiceInfo.RpcScanCleanClient;
 
@@ -47,6 +48,7 @@ namespace LorvadexMain.MainUI
         public void InitComponents()
         {
             InitLang();
+            ViewModels.OfficialWebsite = LorvadexAppCtx.WebServerHost;
             DataContext = ViewModels;
             SettingPanel.DataContext = SettingVM;
             DetectedResultGrid.ItemsSource = DetectedRows;
@@ -58,7 +60,6 @@ namespace LorvadexMain.MainUI
             };
 
             ViewModels.AppVer = LorvadexAppCtx.AppVer;
-            ViewModels.OfficialWebsite = LorvadexAppCtx.WebServerHost;
             ViewModels.IsProtecting = ScanCleanClient?.IsConnected == true;
             ViewModels.ProtectStateText = LangManager.GetStr(ViewModels.IsProtecting ? "Protecting" : "NotProtecting");
             ViewModels.ScanCleanWorkStep = WorkStepType.WorkStepIdle;
@@ -68,13 +69,26 @@ namespace LorvadexMain.MainUI
                 ViewModels.RegisterPageVM.UnregPageIdx = UnRegPageIdx.OffLine;
 
             MainCommon.LoadSettings(LorvadexAppCtx.AppConfigIni, SettingVM);
+            ApplyShellSettings();
             SettingVM.PropertyChanged += (s, e) =>
             {
                 MainCommon.SaveSetting(LorvadexAppCtx.AppConfigIni, SettingVM, e.PropertyName);
+                ApplyShellSettings();
                 UpdatePluginPanelStates();
             };
             UpdatePluginPanelStates();
             LoadGuardPlugins();
+
+            // The scheduled scan and clean: once a day at its hour, as the full-scan button starts one.
+            var scanTimer = new System.Windows.Threading.DispatcherTimer { Interval = TimeSpan.FromMinutes(1) };
+            scanTimer.Tick += (s, e) =>
+            {
+                if (IsWorking || !MainCommon.IsTimerScanCleanDue(SettingVM, DateTime.Now, TimerScanCleanDay))
+                    return;
+                TimerScanCleanDay = DateTime.Today;
+                FullScanBtn_Click(this, null);
+            };
+            scanTimer.Start();
 
             Loaded += async (s, e) =>
             {
@@ -82,6 +96,11 @@ namespace LorvadexMain.MainUI
                     await RunScanClean(ArgsMgr.ScanPaths);
                 await CheckUpdate();
             };
+        }
+
+        private void ApplyShellSettings()
+        {
+            MainCommon.ApplyShellSettings(SettingVM, Path.Combine(LorvadexAppCtx.AppDir, "LorvadexMain.exe"), LangManager.GetStr("RightMenuScanItem"));
         }
 
         private void InitLang()
@@ -193,8 +212,10 @@ namespace LorvadexMain.MainUI
 
         private async void CleanBtn_Click(object sender, RoutedEventArgs e)
         {
-            if (ViewModels.ScanCleanWorkStep == WorkStepType.WorkStepStandByClean)
-                await RunClean();
+            if (ViewModels.ScanCleanWorkStep != WorkStepType.WorkStepStandByClean)
+                return;
+            WorkCancelSrc = new CancellationTokenSource();
+            await RunClean();
         }
 
         private void StopBtn_Click(object sender, RoutedEventArgs e) => WorkCancelSrc.Cancel();

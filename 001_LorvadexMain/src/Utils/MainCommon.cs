@@ -9,6 +9,7 @@ using System.Windows.Media.Imaging;
 using AlbeDor;
 using GRpcBase;
 using LorvadexMain.MainUI;
+using Microsoft.Win32;
 using Newtonsoft.Json;
 using RpcProto;
 
@@ -128,6 +129,44 @@ namespace LorvadexMain.Utils
         {
             object value = typeof(SettingPageViewModel).GetProperty(propertyName).GetValue(settings);
             iniOp.WriteString("AppSetting", propertyName, value is bool b ? (b ? "1" : "0") : value.ToString());
+        }
+
+        /// <summary>
+        /// Applies the settings that act outside the ini, under HKCU: RightMenuScan registers (or
+        /// removes) the Explorer right-click entry that starts exePath with the clicked file or
+        /// folder, AutoStartOnSystemStartup names (or removes) exePath under the Run key.
+        /// </summary>
+        public static void ApplyShellSettings(SettingPageViewModel settings, string exePath, string menuText)
+        {
+            foreach (string type in new[] { "*", "Directory" })
+            {
+                string shellKey = @"Software\Classes\" + type + @"\shell\LorvadexScan";
+                if (!settings.RightMenuScan)
+                {
+                    Registry.CurrentUser.DeleteSubKeyTree(shellKey, false);
+                    continue;
+                }
+                using (var key = Registry.CurrentUser.CreateSubKey(shellKey))
+                    key.SetValue("", menuText);
+                using (var key = Registry.CurrentUser.CreateSubKey(shellKey + @"\command"))
+                    key.SetValue("", "\"" + exePath + "\" \"%1\"");
+            }
+            using (var run = Registry.CurrentUser.CreateSubKey(@"Software\Microsoft\Windows\CurrentVersion\Run"))
+            {
+                if (settings.AutoStartOnSystemStartup)
+                    run.SetValue("LorvadexMain", "\"" + exePath + "\"");
+                else
+                    run.DeleteValue("LorvadexMain", false);
+            }
+        }
+
+        /// <summary>
+        /// The daily scheduled scan and clean is due when it is on, now is in its hour and it has
+        /// not started on this day (lastRunDay) yet.
+        /// </summary>
+        public static bool IsTimerScanCleanDue(SettingPageViewModel settings, DateTime now, DateTime lastRunDay)
+        {
+            return settings.TimerScanClean && now.Hour == settings.TimerScanCleanHour && now.Date != lastRunDay;
         }
 
         public static BitmapImage Bitmap2BitmapImage(Bitmap bitmap)
