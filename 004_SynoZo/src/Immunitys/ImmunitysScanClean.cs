@@ -59,15 +59,16 @@ namespace SynoZo.Immunitys
         /// </summary>
         public DocumentFileReportBase GetDocumentsGreyMacrosInfo()
         {
-            var ret = new DocumentFileReportBase { DocName = "" };
-            foreach (DocumentBaseInfo info in mDocsBaseInfo?.Values ?? Enumerable.Empty<DocumentBaseInfo>())
+            if (mDocsBaseInfo == null || mDocsBaseInfo.Count < 1)
+                return new DocumentFileReportBase { DocName = "" };
+            DocumentBaseInfo info = mDocsBaseInfo.Values.Last();
+            return new DocumentFileReportBase
             {
-                ret.DocName = info.DocName;
-                ret.VBALevel = BaseCtx.VbaWarningLevel;
-                ret.HasVBProjects = info.HasVBProjects;
-                ret.VBAModulesFunctionsMap = info.VBAModulesFunctionsMap;
-            }
-            return ret;
+                DocName = info.DocName,
+                VBALevel = BaseCtx.VbaWarningLevel,
+                HasVBProjects = info.HasVBProjects,
+                VBAModulesFunctionsMap = info.VBAModulesFunctionsMap,
+            };
         }
     }
 }
