@@ -98,7 +98,10 @@ namespace Microsoft.Office.Interop.Excel
             Name = Path.GetFileName(fullName);
             Sheets = new Sheets(file.Sheets.Select(s => new Worksheet(s)).ToList());
             foreach (var sheet in Sheets.Items)
+            {
                 sheet.Parent = Sheets;
+                sheet.App = app;
+            }
             Names = new Names(file.Names.Select(n => (Name)new DefinedName(n.Key, n.Value)).ToList());
         }
 
@@ -134,12 +137,22 @@ namespace Microsoft.Office.Interop.Excel
     {
         private readonly OfficeFile.SheetData Data;
         internal Sheets Parent;
+        internal ApplicationClass App;
 
         internal Worksheet(OfficeFile.SheetData data) => Data = data;
 
         internal bool IsMacroSheet => Data.IsMacroSheet;
         public string Name => Data.Name;
-        public void Delete() => Parent.Items.Remove(this);
+
+        /// <summary>
+        /// With alerts on, Excel first asks whether to delete the sheet; no one answers here, so the
+        /// question counts as cancelled and the sheet stays.
+        /// </summary>
+        public void Delete()
+        {
+            if (!App.DisplayAlerts)
+                Parent.Items.Remove(this);
+        }
 
         /// <summary>The rectangle from the first to the last cell that holds something; null on an empty sheet.</summary>
         public Range UsedRange

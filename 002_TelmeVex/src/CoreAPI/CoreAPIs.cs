@@ -354,15 +354,16 @@ namespace TelmeVex.CoreAPI
                 }
 
                 // Reports whether the file was absent at the start of the call, not whether this
-                // call deleted it. The read-only attribute is cleared first, because File.Delete
-                // refuses read-only files. If the delete fails, the workbook is closed again so
-                // the next try can succeed.
+                // call deleted it; an absent file is left alone. The read-only attribute is
+                // cleared first, because File.Delete refuses read-only files. If the delete fails,
+                // the workbook is closed again so the next try can succeed.
                 bool Cleandelete(string filePath)
                 {
                     bool isDeleted = false;
                     if (!File.Exists(filePath))
                     {
                         isDeleted = true;
+                        return isDeleted;
                     }
                     try
                     {
@@ -571,9 +572,10 @@ namespace TelmeVex.CoreAPI
                     {
                         try
                         {
-                            // Sheet.Delete can raise a confirmation prompt unless alerts are
-                            // turned off. A failure on one sheet is logged, and the search moves
-                            // on to the next sheet.
+                            // Alerts are turned off so Sheet.Delete cannot wait on a confirmation
+                            // prompt, and switched back on after it. A failure on one sheet is
+                            // logged, and the search moves on to the next sheet.
+                            this.mExcelApp.DisplayAlerts = false;
                             item.Delete();
                             isRemoveMacroSheet = true;
                             break;
@@ -581,6 +583,10 @@ namespace TelmeVex.CoreAPI
                         catch (Exception ex)
                         {
                             AppLogger.Information(string.Format("delete, sheet failed, workbook={0}, sheet={1}\n {2}", wb.Name, macroSheetName, ex.StackTrace));
+                        }
+                        finally
+                        {
+                            this.mExcelApp.DisplayAlerts = true;
                         }
                     }
                 }

@@ -300,8 +300,7 @@ namespace TelmeVex.Immunitys
                             // For an .xlsm path a copy with the same base name and an .xlsx
                             // extension is made and that copy is reopened, e.g. "C:\a\b.xlsm"
                             // becomes "C:\a\b.xlsx". File.Copy throws if the target already
-                            // exists; that is logged and the reopen below still runs if the file
-                            // exists.
+                            // exists; that is logged and the cleaned file itself is reopened.
                             if (baseInfo.WBFilePath.EndsWith(".xlsm"))
                             {
                                 wbFilePath = baseInfo.WBFilePath.Substring(0, baseInfo.WBFilePath.Length - ".xlsm".Length) + ".xlsx";
@@ -314,6 +313,7 @@ namespace TelmeVex.Immunitys
                                 catch (Exception e)
                                 {
                                     AppLogger.Error(e.StackTrace);
+                                    wbFilePath = baseInfo.WBFilePath;
                                 }
                             }
                             else
@@ -546,8 +546,8 @@ namespace TelmeVex.Immunitys
                 //1: clean names
                 bool labelOk = mCoreAPIs.RemoveLabelsInAllWorkbooks(mAllWorkBooksBaseInfoMap, new string[] { "Auto_Activate" });
 
-                // Cleaned is reported true whatever the label removal returned.
-                bool bRemoveState = true;
+                // Cleaned is what the label removal returned.
+                bool bRemoveState = labelOk;
 
                 SetStatusBarText("清除完毕");
                 ret.Cleaned = bRemoveState;
