@@ -534,8 +534,11 @@ namespace AlbeDor
                                     if (iconResponse.IsSuccessStatusCode)
                                     {
                                         using (var memoryStream = new System.IO.MemoryStream(await iconResponse.Content.ReadAsByteArrayAsync()))
+                                        using (var iconImage = Image.FromStream(memoryStream))
                                         {
-                                            productIconBitmap = new Bitmap(memoryStream);
+                                            // A copy: an image read from a stream needs that stream
+                                            // for as long as it lives.
+                                            productIconBitmap = new Bitmap(iconImage);
                                         }
                                     }
                                 }
@@ -653,7 +656,7 @@ namespace AlbeDor
                         {
                             AppLogger.Information("not need update");
                         }
-                    });
+                    }).ContinueWith(t => AppLogger.Error(t.Exception, "checkForupdate: failed at download error"), TaskContinuationOptions.OnlyOnFaulted);
                 }
             }
             catch (Exception)

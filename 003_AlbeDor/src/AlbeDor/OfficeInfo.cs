@@ -49,6 +49,7 @@ namespace AlbeDor
                 string keyPath = @"Excel.SheetMacroEnabled.12\shell\Open\command";
                 var currentUser = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(keyPath);
                 string officeOpenCommand = currentUser.GetValue("").ToString();
+                currentUser.Close();
                 string officeAppPath = "";
                 if (officeOpenCommand.Contains("\""))
                 {

@@ -141,6 +141,7 @@ namespace AlbeDor
             catch (Exception ex)
             {
                 Console.WriteLine(ex.ToString());
+                isBroken = true;
             }
 
             return isBroken;

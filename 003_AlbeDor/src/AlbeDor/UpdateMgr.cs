@@ -234,7 +234,7 @@ namespace AlbeDor
 
                     // 设置 HTTP 请求头部，实现断点续传
                     client.DefaultRequestHeaders.Add("Range", $"bytes={existingSize}-");
-                    var response = await client.GetAsync(mUpdateInfo.Url, cancellationToken);
+                    var response = await client.GetAsync(mUpdateInfo.Url, HttpCompletionOption.ResponseHeadersRead, cancellationToken);
                     if (cancellationToken.IsCancellationRequested)
                     {
                         mLogger.Information("download update package file is cancelled");
@@ -242,12 +242,15 @@ namespace AlbeDor
                     }
                     if (response.IsSuccessStatusCode)
                     {
+                        // A server that ignores the range sends the whole file, which replaces the part.
+                        if (response.StatusCode != System.Net.HttpStatusCode.PartialContent)
+                            existingSize = 0;
                         using (var stream = await response.Content.ReadAsStreamAsync())
                         {
-                            using (var fs = new System.IO.FileStream(mUpdateTempFile, System.IO.FileMode.Append))
+                            using (var fs = new System.IO.FileStream(mUpdateTempFile, existingSize > 0 ? System.IO.FileMode.Append : System.IO.FileMode.Create))
                             {
                                 var buffer = new byte[8192];
-                                long downloadedSize = 0;
+                                long downloadedSize = existingSize;
                                 
                                 int bytesRead;
                                 while ((bytesRead = await stream.ReadAsync(buffer, 0, buffer.Length)) > 0)

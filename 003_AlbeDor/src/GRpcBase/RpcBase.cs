@@ -216,6 +216,8 @@ namespace GRpcBase
                 return IsSuccess;
             }
 
+            // A channel from an earlier start is shut down, not left open.
+            StopRpcClient();
             grpcServiceClient = tmpGrpcServiceClient;
             conn = tmpConn;
 
