@@ -39,8 +39,13 @@ namespace Microsoft.Vbe.Interop
 
         public void Remove(VBComponent component) => Items.Remove(component);
 
-        // Enumerates a copy, so a component may be removed while the project is walked.
-        public IEnumerator GetEnumerator() => Items.ToList().GetEnumerator();
+        // Walks the live list by position, as a COM collection does: removing the current component
+        // makes the walk skip the one after it.
+        public IEnumerator GetEnumerator()
+        {
+            for (int i = 0; i < Items.Count; i++)
+                yield return Items[i];
+        }
     }
 
     public class VBComponent

@@ -22,7 +22,7 @@ namespace Lorvadex.Tests
         private static (ApplicationClass app, string dir) NewWord()
         {
             string dir = TestEnv.NewDir();
-            File.WriteAllText(Path.Combine(dir, "Normal.dotm"), "module NormalMod std\nSub AutoExec()\nEnd Sub\nend module\nmodule ThisDocument document\nSub Document_Open()\nEnd Sub\nend module");
+            File.WriteAllText(Path.Combine(dir, "Normal.dotm"), "module NormalMod std\nSub AutoExec()\nEnd Sub\nend module\nmodule NormalMod2 std\nSub AutoNew()\nEnd Sub\nend module\nmodule ThisDocument document\nSub Document_Open()\nEnd Sub\nend module");
             return (new ApplicationClass(Path.Combine(dir, "Normal.dotm")), dir);
         }
 
@@ -84,7 +84,7 @@ namespace Lorvadex.Tests
             Assert.Equal(3, grey.VBALevel);
             Assert.True(grey.HasVBProjects);
             Assert.Equal("Sub FormatAll()", grey.VBAModulesFunctionsMap["Tools"]["FormatAll"].FuncProtoType);
-            Assert.Equal(new[] { "NormalMod", "ThisDocument" }, Modules(app.NormalTemplate.VBProject));
+            Assert.Equal(new[] { "NormalMod", "NormalMod2", "ThisDocument" }, Modules(app.NormalTemplate.VBProject));
         }
 
         [Fact]

@@ -320,10 +320,9 @@ namespace SynoZo.CoreAPI
             try
             {
                 if (allVBcms == null) { return retValue; }
-                // Components are removed from the same collection this loop walks. If the COM
-                // enumerator skips an entry or fails after a removal, the catch ends the pass and
-                // the modules not yet visited stay.
-                foreach (VBComponent itemVBcm in allVBcms)
+                // The loop walks a copy of the collection, so removing a component cannot make
+                // the walk skip or fail on the ones after it.
+                foreach (VBComponent itemVBcm in allVBcms.Cast<VBComponent>().ToList())
                 {
                     if (itemVBcm == null || string.IsNullOrEmpty(itemVBcm.Name)) { continue; }
                     // Names are compared in lowercase, so vbaModuleList must hold lowercase names.
