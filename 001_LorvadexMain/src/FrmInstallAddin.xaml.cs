@@ -105,6 +105,8 @@ namespace LorvadexMain
                 catch (Exception exception)
                 {
                     AppLogger.Error(exception.StackTrace);
+                    this.Dispatcher.InvokeAsync(() => MessageBox.Show(LangManager.GetStr("InstallFailedItem", "OfficeAddInstaller.exe"),
+                        LangManager.GetStr("InstallFailedTitle"), MessageBoxButton.OK, MessageBoxImage.Error));
                 }
                 finally
                 {
