@@ -17,7 +17,8 @@ namespace Lorvadex.Tests
         private const string Results = "module RESULTS std\nSub Auto_Open()\n  Application.OnSheetActivate = \"results.xls!ck_files\"\nEnd Sub\nSub ck_files()\nEnd Sub\nend module\nonsheetactivate results.xls!ck_files";
         private const string Harmless = "sheet Sheet1\nmodule Module1 std\nOption Explicit\n\nSub Hello()\n  MsgBox \"hi\"\nEnd Sub\nend module";
         private const string PatchTaobao = "module ThisWorkbook document\nProperty Get Ver()\nEnd Property\nProperty Let Ver(v)\nEnd Property\nSub OfficeCheck()\nEnd Sub\nSub runtimer()\nEnd Sub\nSub p2d()\nEnd Sub\nSub d2p(): End Sub\nend module";
-        private const string TrashSheet = "macrosheet Sheet2\ncell 1 1 =ERROR(FALSE)\ncell 2 1 =GOTO(A4)\ncell 3 1 =RUN(\"x\")\ncell 4 1 =FILE.CLOSE(FALSE)\ncell 5 1 =RETURN()\nname Auto_Activate Sheet2!$A$1";
+        private const string TrashMacroSheet = "macrosheet Sheet2\ncell 1 1 =ERROR(FALSE)\ncell 2 1 =GOTO(A4)\ncell 3 1 =RUN(\"x\")\ncell 4 1 =FILE.CLOSE(FALSE)\ncell 5 1 =RETURN()";
+        private const string TrashSheet = TrashMacroSheet + "\nname Auto_Activate Sheet2!$A$1";
 
         private class Host
         {
@@ -88,6 +89,7 @@ namespace Lorvadex.Tests
         [Theory]
         [InlineData("Copymod.xls", "macrosheet Macro2\ncell 1 1 =ALERT(1)\nmodule copymod std\nSub copymod()\nEnd Sub\nend module", "MSExcel.CopyMod.gen cleaned", VirusIDS.MsexcelCopyModGen)]
         [InlineData("Trash.xls", "sheet Sheet1\n" + TrashSheet, "MSExcel.CopyMod_Trash.gen cleaned", VirusIDS.MsexcelCopymodTrashGen)]
+        [InlineData("SheetOnly.xls", "sheet Sheet1\n" + TrashMacroSheet, "MSExcel.CopyMod_Trash.gen cleaned", VirusIDS.MsexcelCopymodTrashGen)]
         [InlineData("Book.xlsm", PatchTaobao, "MSExcel.PatchTaobao.gen cleaned", VirusIDS.MsexcelPatchtaobaoGen)]
         [InlineData("Hook.xls", "sheet Sheet1\nonsheetactivate mypersonnel.xls!allocated", "MSExcel.KangaTang.gen cleaned", VirusIDS.MsexcelKangatangGen)]
         public void VbaModeFindsAndCleansEachVirusInTheActiveWorkbook(string name, string content, string expected, VirusIDS id)

@@ -546,7 +546,7 @@ namespace TelmeVex.Immunitys
                 //1: clean names
                 bool labelOk = mCoreAPIs.RemoveLabelsInAllWorkbooks(mAllWorkBooksBaseInfoMap, new string[] { "Auto_Activate" });
 
-                // Cleaned is what the label removal returned.
+                // Cleaned is true when the label removal or, below, the macro-sheet removal succeeded.
                 bool bRemoveState = labelOk;
 
                 SetStatusBarText("清除完毕");
@@ -558,7 +558,7 @@ namespace TelmeVex.Immunitys
                 string[] sheetNames = GetHasCodeSheetNameList(this.mAllWorkBooksBaseInfoMap);
                 if (sheetNames != null)
                 {
-                    mCoreAPIs.RemoveXl4MacrosInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, sheetNames);
+                    ret.Cleaned |= mCoreAPIs.RemoveXl4MacrosInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, sheetNames);
                 }
             }
             catch (Exception e)
