@@ -217,7 +217,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Error("exception at: GetWorkBooksNameList\n" + ex.ToString());
+                AppLogger.Error("exception at: GetWorkBooksBaseInfo\n" + ex.ToString());
             }
 
             return workbookBaseInfoMap;
@@ -305,7 +305,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Error("exception at: hasXlStartFile\n" + ex.ToString());
+                AppLogger.Error("exception at: HasXlStartFile\n" + ex.ToString());
             }
             return isHasXlsStartFile;
         }
@@ -316,7 +316,7 @@ namespace TelmeVex.CoreAPI
         /// </summary>
         public bool RemoveXlStartFile(string baseDir, string fileName)
         {
-            bool Cleaned = false;
+            bool cleaned = false;
             try
             {
                 List<string> wbsNameList = GetWorkBooksNameList();
@@ -334,8 +334,8 @@ namespace TelmeVex.CoreAPI
                 // absent and ends the loop.
                 for (int i = 0; i < 3; i++)
                 {
-                    Cleaned = Cleandelete(resultsFilePath);
-                    if (Cleaned)
+                    cleaned = Cleandelete(resultsFilePath);
+                    if (cleaned)
                     {
                         break;
                     }
@@ -343,13 +343,13 @@ namespace TelmeVex.CoreAPI
                 //复查，也许有占用
                 if (GetWorkBookByName(lowerFileName) == null)
                 {
-                    Cleaned = true;
+                    cleaned = true;
                     //有的win11启动有延迟，导致大量误报，特别是xlstart目录下开头单字母的使用清理功能
                     Task.Delay(3000).ContinueWith(_ =>
                     {
                         // This delayed attempt runs after the method has already returned. Its
                         // result does not change the value the caller received.
-                        Cleaned = Cleandelete(resultsFilePath);
+                        cleaned = Cleandelete(resultsFilePath);
                     });
                 }
 
@@ -382,8 +382,8 @@ namespace TelmeVex.CoreAPI
                 AppLogger.Error("exception at: RemoveXlStartFile\n" + ex.ToString());
             }
 
-            AppLogger.Debug(string.Format("remove xlstart file result: {0}", Cleaned));
-            return Cleaned;
+            AppLogger.Debug(string.Format("remove xlstart file result: {0}", cleaned));
+            return cleaned;
         }
 
         //获取wb内所有的, 包含code的， 且代码长度大于4的  VBA模块子函数定义
@@ -415,18 +415,18 @@ namespace TelmeVex.CoreAPI
                         AppLogger.Debug(string.Format("skip mini limit code module, module={0}, length={1}", xlsModule.Name, module.CountOfLines));
                         continue;
                     }
-                    int CountOfLines = module.CountOfLines;
+                    int countOfLines = module.CountOfLines;
                     int linenum = module.CountOfDeclarationLines;
                     // At least 3 lines are needed after the declaration section. For example, 10
                     // lines with 8 declaration lines leaves 2, so the module is skipped.
-                    if (CountOfLines - linenum <= 2)
+                    if (countOfLines - linenum <= 2)
                     {
                         AppLogger.Debug(string.Format("skip no functions module, module={0}, length={1}", xlsModule.Name, module.CountOfLines));
                         continue;
                     }
                     AppLogger.Debug(string.Format("get functions define info, module={0}, length={1}", xlsModule.Name, module.CountOfLines));
                     //两行一个最简单的函数， 前后2行声明代码，还不到5行
-                    Dictionary<string, FunctionDefine> functionsDefinesMap = GetModuleVBAFunctionsDefines(module, CountOfLines, linenum + 1);
+                    Dictionary<string, FunctionDefine> functionsDefinesMap = GetModuleVBAFunctionsDefines(module, countOfLines, linenum + 1);
                     if (functionsDefinesMap != null && functionsDefinesMap.Count > 0)
                     {
                         vbaModuleFunctionsMap.Add(xlsModule.Name, functionsDefinesMap);
@@ -436,14 +436,14 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Debug("exception  at GetWorkbookHasCodeVBAModules \n" + ex.ToString());
+                AppLogger.Debug("exception  at GetWorkBookVBACodeDefines \n" + ex.ToString());
             }
             return vbaModuleFunctionsMap;
         }
         //存储模块的函数定义，谁调用信息可变需要实时去查找计算
         private Dictionary<string, FunctionDefine> GetModuleVBAFunctionsDefines(CodeModule module, int codeLength, int startLine)
         {
-            Dictionary<string, FunctionDefine> FuncsMap = new Dictionary<string, FunctionDefine>();
+            Dictionary<string, FunctionDefine> funcsMap = new Dictionary<string, FunctionDefine>();
             try
             {
                 for (int lineIndex = startLine; lineIndex <= codeLength;)
@@ -466,7 +466,7 @@ namespace TelmeVex.CoreAPI
                         FuncProtoType = funcProtoType
                     };
                     // A Property Get and Let pair shares one name; the later one is kept.
-                    FuncsMap[funcName] = functionDefine;
+                    funcsMap[funcName] = functionDefine;
                     // Jumping ahead by the procedure's line count lands the scan on the line right
                     // after that procedure.
                     lineIndex += functionLength;
@@ -475,9 +475,9 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Debug("exception  at GetWorkbookHasCodeVBAModules \n" + ex.ToString());
+                AppLogger.Debug("exception  at GetModuleVBAFunctionsDefines \n" + ex.ToString());
             }
-            return FuncsMap;
+            return funcsMap;
         }
         //获取所有包含代码的VBA模块
         private List<string> GetWorkbookHasCodeVBAModules(Excel.Workbook wb)
@@ -636,7 +636,7 @@ namespace TelmeVex.CoreAPI
             return isRemoveSuccess;
         }
 
-        public bool RemoveVBAMoulesInAllWorkbooks(Dictionary<string, WorkbookBaseInfo> wbsBaseInfo, string[] virusVBAModuleNameArray)
+        public bool RemoveVBAModulesInAllWorkbooks(Dictionary<string, WorkbookBaseInfo> wbsBaseInfo, string[] virusVBAModuleNameArray)
         {
             bool isHaveVBACleaned = false;
             try
@@ -683,7 +683,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information("exception at RemoveVBAMoules\n" + ex.StackTrace);
+                AppLogger.Information("exception at RemoveVBAModulesInAllWorkbooks\n" + ex.StackTrace);
             }
             return isHaveVBACleaned;
         }
@@ -757,7 +757,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information("exception at RemoveVBAMoules\n" + ex.StackTrace);
+                AppLogger.Information("exception at RemoveLabelsInAllWorkbooks\n" + ex.StackTrace);
             }
             return isHaveLabelCleaned;
         }
@@ -780,11 +780,11 @@ namespace TelmeVex.CoreAPI
                     // is removed here even when HasXlm4Macros is true.
                     if (workbookBaseInfo.HasXlm4Macros || (workbookBaseInfo.Xlm4MacroSheetNameList != null && workbookBaseInfo.Xlm4MacroSheetNameList.Count >= 1))
                     {
-                        foreach (string virusV4MacroName in xl4MacroSheetNameArray)
+                        foreach (string virusXl4MacroName in xl4MacroSheetNameArray)
                         {
-                            if (workbookBaseInfo.Xlm4MacroSheetNameList.Contains(virusV4MacroName))
+                            if (workbookBaseInfo.Xlm4MacroSheetNameList.Contains(virusXl4MacroName))
                             {
-                                bool result = RemoveXl4MacroSheet(workBookName, virusV4MacroName);
+                                bool result = RemoveXl4MacroSheet(workBookName, virusXl4MacroName);
                                 if (result)
                                 {
                                     if (!isHaveXlm4Cleaned)
@@ -801,7 +801,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information(string.Format("exception at cPuMGrY3FX3XcfoD\n{0}", ex.StackTrace));
+                AppLogger.Information(string.Format("exception at RemoveXl4MacrosInAllWorkbooks\n{0}", ex.StackTrace));
             }
             return isHaveXlm4Cleaned;
         }
@@ -816,9 +816,9 @@ namespace TelmeVex.CoreAPI
             // -- 因为没有多余的扩展样式
             if (wbsBaseInfo.ContainsKey(workBookName))
             {
-                if (wbsBaseInfo.TryGetValue(workBookName,out WorkbookBaseInfo worbookInfoBase))
+                if (wbsBaseInfo.TryGetValue(workBookName,out WorkbookBaseInfo workbookInfoBase))
                 {
-                    if (worbookInfoBase.IsXlStartWorkBook)
+                    if (workbookInfoBase.IsXlStartWorkBook)
                     {
                         wbsBaseInfo.Remove(workBookName);
                     }
@@ -862,7 +862,7 @@ namespace TelmeVex.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information(string.Format("exception at NsQvdLW8d\n{0}", ex.StackTrace));
+                AppLogger.Information(string.Format("exception at FindVBAModuleFunctionsDefines\n{0}", ex.StackTrace));
 
             }
             return funcDefinesList;

@@ -28,7 +28,7 @@ namespace TelmeVex.Immunitys
         private const string VirusXlStartFileNameResults = "results.xls";
         private const string VirusXlStartFileNameTodole = "k4.xls";
         private const string VirusXlStartFileNameCopyMod = "rpt_pdm2cvs.xls";
-        private const string VirusXlStartFileNameTangatang = "mypersonnel.xls";
+        private const string VirusXlStartFileNameKangatang = "mypersonnel.xls";
         private const string VirusXlStartFileNamePatchTaobao = "accelerate.xls";
         /// <summary>
         /// These two are map keys only; their defines carry an empty template file name.
@@ -41,7 +41,7 @@ namespace TelmeVex.Immunitys
         private const string VirusNameCopyMod = "MSExcel.CopyMod.gen";
         private const string VirusNameKangatang = "MSExcel.KangaTang.gen";
         private const string VirusNamePatchTaobao = "MSExcel.PatchTaobao.gen";
-        private const string VirusNameCopModTrash = "MSExcel.CopyMod_Trash.gen";
+        private const string VirusNameCopyModTrash = "MSExcel.CopyMod_Trash.gen";
         private const string VirusNameGeneralTrash = "MSExcel.Generals_Trash.gen";
 
         Dictionary<string, VirusXlStartDBDefine> VirusXlStartDBDefinesMap = null;
@@ -119,9 +119,9 @@ namespace TelmeVex.Immunitys
                 {VirusXlStartFileNameResults, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNameResults, VirusName = VirusNameResults, VirusID = VirusIDS.MsexcelLarouxGen } }, // MsexcelLarouxGen
                 {VirusXlStartFileNameTodole, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNameTodole, VirusName =  VirusNameToDole, VirusID = VirusIDS.MsexcelTodoleGen } }, // MsexcelTodoleGen
                 {VirusXlStartFileNameCopyMod, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNameCopyMod, VirusName = VirusNameCopyMod, VirusID = VirusIDS.MsexcelCopyModGen } }, // MsexcelCopyModGen
-                {VirusXlStartFileNameTangatang, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNameTangatang, VirusName =  VirusNameKangatang, VirusID = VirusIDS.MsexcelKangatangGen } }, // MsexcelKangatangGen
+                {VirusXlStartFileNameKangatang, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNameKangatang, VirusName =  VirusNameKangatang, VirusID = VirusIDS.MsexcelKangatangGen } }, // MsexcelKangatangGen
                 {VirusXlStartFileNamePatchTaobao, new VirusXlStartDBDefine{VirusTemplateFileName= VirusXlStartFileNamePatchTaobao, VirusName = VirusNamePatchTaobao, VirusID = VirusIDS.MsexcelPatchtaobaoGen} },
-                {VirusXlStartFileNameEmpty, new VirusXlStartDBDefine{VirusTemplateFileName=  "", VirusName = VirusNameCopModTrash, VirusID = VirusIDS.MsexcelCopymodTrashGen} },
+                {VirusXlStartFileNameEmpty, new VirusXlStartDBDefine{VirusTemplateFileName=  "", VirusName = VirusNameCopyModTrash, VirusID = VirusIDS.MsexcelCopymodTrashGen} },
                 {VirusXlStartFileNameGeneral, new VirusXlStartDBDefine{VirusTemplateFileName = "", VirusName = VirusNameGeneralTrash, VirusID = VirusIDS.MsexcelGeneralTrashGen} },
             };
         }
@@ -282,7 +282,7 @@ namespace TelmeVex.Immunitys
                             // is still held by Excel while open. If closing fails the result is
                             // returned with Cleaned still false and no clean is attempted.
                             bool bCloseRes = mCoreAPIs.CloseWorkbook(wbName);//关闭打开的文件
-                            AppLogger.Information(string.Format("found virus:"+ respScanRet.VirusName + ", workbook:"+ wbName));
+                            AppLogger.Information("found virus:"+ respScanRet.VirusName + ", workbook:"+ wbName);
 
                             if (!bCloseRes)
                             {
@@ -402,7 +402,7 @@ namespace TelmeVex.Immunitys
             ScanCleanResult ret = new ScanCleanResult { VirusID = VirusIDS.Notavirus };
             try
             {
-                List<string> mTPFinForModuleBase = new List<string> { "OfficeCheck", "runtimer", "p2d", "d2p" };
+                List<string> patchTaobaoFunctionNames = new List<string> { "OfficeCheck", "runtimer", "p2d", "d2p" };
                 bool bFounded = false;
                 if (this.mAllWorkBooksBaseInfoMap == null || this.mAllWorkBooksBaseInfoMap.Count < 1)
                 {
@@ -411,8 +411,8 @@ namespace TelmeVex.Immunitys
 
                 foreach (string key in this.mAllWorkBooksBaseInfoMap.Keys)
                 {
-                    List<CoreAPIs.FunctionDefine> tmpFuncList = this.mCoreAPIs.FindVBAModuleFunctionsDefines(this.mAllWorkBooksBaseInfoMap, key, "ThisWorkbook", mTPFinForModuleBase);
-                    if (tmpFuncList != null && tmpFuncList.Count == mTPFinForModuleBase.Count)
+                    List<CoreAPIs.FunctionDefine> tmpFuncList = this.mCoreAPIs.FindVBAModuleFunctionsDefines(this.mAllWorkBooksBaseInfoMap, key, "ThisWorkbook", patchTaobaoFunctionNames);
+                    if (tmpFuncList != null && tmpFuncList.Count == patchTaobaoFunctionNames.Count)
                     {
                         bFounded = true;
                         break;
@@ -443,14 +443,14 @@ namespace TelmeVex.Immunitys
                 SetStatusBarText("清除完毕");
                 ret.Cleaned = xlstartRemoveState ;
                 ret.Description = "防御状态: 已修复";
-                string[] tmpFileNamesToRemove = new string[] { "thisworkbook" };
+                string[] tmpModuleNamesToRemove = new string[] { "thisworkbook" };
                 // ThisWorkbook modules are removed in all workbooks after the result is set;
                 // Cleaned reflects only the startup file removal.
-                this.mCoreAPIs.RemoveVBAMoulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpFileNamesToRemove);
+                this.mCoreAPIs.RemoveVBAModulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpModuleNamesToRemove);
             }
             catch (Exception e)
             {
-                AppLogger.Error("exception at reults processVirusPatchTaobao:\n" + e.StackTrace);
+                AppLogger.Error("exception at ProcessVirusPatchTaobao:\n" + e.StackTrace);
             }
             return ret;
         }
@@ -480,9 +480,9 @@ namespace TelmeVex.Immunitys
                 SetStatusBarText(string.Format("发现病毒: {0}, 清除病毒中...", VirusNameKangatang));
                 //1: clean sheet activate handler
                 Loop_CleanOnSheetActivateFunction();
-                string onlyOneMarcoModuleName = "kangatang";
+                string onlyOneMacroModuleName = "kangatang";
                 //2: remove startup file
-                string wbName2 = VirusXlStartFileNameTangatang.ToLower();
+                string wbName2 = VirusXlStartFileNameKangatang.ToLower();
                 bool xlstartRemoveState = mCoreAPIs.RemoveXlStartFile(mExcelApp.StartupPath, wbName2);
                 if (xlstartRemoveState)
                 {
@@ -492,12 +492,12 @@ namespace TelmeVex.Immunitys
                 SetStatusBarText("清除完毕");
                 ret.Cleaned = xlstartRemoveState;
                 ret.Description = "防御状态: 已修复";
-                string[] tmpFileNamesToRemove = new string[] { onlyOneMarcoModuleName.ToLower() };
-                this.mCoreAPIs.RemoveVBAMoulesInAllWorkbooks( this.mAllWorkBooksBaseInfoMap, tmpFileNamesToRemove);
+                string[] tmpModuleNamesToRemove = new string[] { onlyOneMacroModuleName.ToLower() };
+                this.mCoreAPIs.RemoveVBAModulesInAllWorkbooks( this.mAllWorkBooksBaseInfoMap, tmpModuleNamesToRemove);
             }
             catch (Exception e)
             {
-                AppLogger.Error("exception at reults processVirusResults:\n" + e.StackTrace);
+                AppLogger.Error("exception at ProcessVirusKangatang:\n" + e.StackTrace);
             }
             return ret;
         }
@@ -538,7 +538,7 @@ namespace TelmeVex.Immunitys
                 }
                 //virus found process it.
                 ret.VirusID = VirusIDS.MsexcelCopymodTrashGen;
-                ret.VirusName = VirusNameCopModTrash;
+                ret.VirusName = VirusNameCopyModTrash;
                 ret.Description = "防御状态: 已防御";
 
                 SetStatusBarText(string.Format("发现病毒:{0}, 清除病毒中...", ret.VirusName));
@@ -563,7 +563,7 @@ namespace TelmeVex.Immunitys
             }
             catch (Exception e)
             {
-                AppLogger.Error("exception at reults processVirusResults:\n" + e.StackTrace);
+                AppLogger.Error("exception at CleanVirusTrashCopymod:\n" + e.StackTrace);
             }
             return ret;
         }
@@ -634,7 +634,7 @@ namespace TelmeVex.Immunitys
             }
             catch (Exception e)
             {
-                AppLogger.Information(string.Format("exception at getHasCodeSheetNameList\n{0}", e.StackTrace));
+                AppLogger.Information(string.Format("exception at GetHasCodeSheetNameList\n{0}", e.StackTrace));
             }
             if (sheetNameList.Count > 0)
             {
@@ -661,7 +661,7 @@ namespace TelmeVex.Immunitys
         /// Checks only the active workbook, which must have both a VBA project and Excel 4 macros,
         /// plus either a "Macro1" sheet or a module with the given name.
         /// </summary>
-        private ScanCleanResult CleanVirusToDoleCopyMod(string InvirusVbaModuleName, string InStartupFilName, string inVirusName)
+        private ScanCleanResult CleanVirusToDoleCopyMod(string inVirusVbaModuleName, string inStartupFileName, string inVirusName)
         {
             ScanCleanResult ret = new ScanCleanResult { VirusID = VirusIDS.Notavirus };
             try
@@ -679,19 +679,19 @@ namespace TelmeVex.Immunitys
                 List<string> tmpXl4MacroSheetNameList = tmpBaseInfo.Xlm4MacroSheetNameList;
                 List<string> tmpVBModuleNameList = tmpBaseInfo.VBModuleNameList;
                 string tmpSheetNameToDole = "Macro1";
-                if(!tmpXl4MacroSheetNameList.Contains(tmpSheetNameToDole)&& !tmpVBModuleNameList.Contains(InvirusVbaModuleName))
+                if(!tmpXl4MacroSheetNameList.Contains(tmpSheetNameToDole)&& !tmpVBModuleNameList.Contains(inVirusVbaModuleName))
                 {
                     return ret;
                 }
-                ret.VirusID = VirusXlStartDBDefinesMap[InStartupFilName].VirusID;
+                ret.VirusID = VirusXlStartDBDefinesMap[inStartupFileName].VirusID;
                 ret.VirusName = inVirusName;
                 ret.Description = "防御状态: 已防御";
                 SetStatusBarText(string.Format("发现病毒:{0}, 清除病毒中...", ret.VirusName));
                 //1: remove label name in workbook
-                bool removeLableNameOk = this.mCoreAPIs.RemoveLabelsInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, new string[] { "Auto_Activate" });
+                bool removeLabelNameOk = this.mCoreAPIs.RemoveLabelsInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, new string[] { "Auto_Activate" });
 
                 //2: remove xlstart file, remove sheetname and vbmodule;
-                string wbName2 = InStartupFilName.ToLower();
+                string wbName2 = inStartupFileName.ToLower();
                 bool removeXLStartWBOK = this.mCoreAPIs.RemoveXlStartFile( this.mExcelApp.StartupPath, wbName2);
                 if (removeXLStartWBOK)
                 {
@@ -701,7 +701,7 @@ namespace TelmeVex.Immunitys
                 bool bRemoveState = false;
                 // Counted as cleaned if either the label removal or the startup file removal
                 // succeeded.
-                if (removeLableNameOk || removeXLStartWBOK)
+                if (removeLabelNameOk || removeXLStartWBOK)
                 {
                     bRemoveState = true;
                 }
@@ -711,13 +711,13 @@ namespace TelmeVex.Immunitys
                 ret.Description = "防御状态: 已修复";
 
                 //3: delete sheet and modules
-                string[] tmpModuleNameToRemove = new string[] { InvirusVbaModuleName, "ThisWorkbook".ToLower() };
-                this.mCoreAPIs.RemoveVBAMoulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpModuleNameToRemove);
+                string[] tmpModuleNameToRemove = new string[] { inVirusVbaModuleName, "ThisWorkbook".ToLower() };
+                this.mCoreAPIs.RemoveVBAModulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpModuleNameToRemove);
                 this.mCoreAPIs.RemoveXl4MacrosInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, new string[] { tmpSheetNameToDole });
             }
             catch (Exception e)
             {
-                AppLogger.Error("exception at reults processVirusResults:\n" + e.StackTrace);
+                AppLogger.Error("exception at CleanVirusToDoleCopyMod:\n" + e.StackTrace);
             }
             return ret;
         }
@@ -750,7 +750,7 @@ namespace TelmeVex.Immunitys
                 SetStatusBarText(string.Format("发现病毒: {0}, 清除病毒中...", VirusNameResults));
                 //1: clean sheet activate handler
                 Loop_CleanOnSheetActivateFunction();
-                string onlyOneMarcoModuleName = "RESULTS";
+                string onlyOneMacroModuleName = "RESULTS";
                 //2: remove startup file
                 string wbName2 = VirusXlStartFileNameResults.ToLower();
                 bool xlstartRemoveState = mCoreAPIs.RemoveXlStartFile(mExcelApp.StartupPath, wbName2);
@@ -763,12 +763,12 @@ namespace TelmeVex.Immunitys
                 ret.Cleaned = xlstartRemoveState ;
                 ret.Description = "防御状态: 已修复";
                 // The module name is lowered to match the lower-case names used for removal.
-                string[] tmpFileNamesToRemove = new string[] { onlyOneMarcoModuleName.ToLower() };
-                this.mCoreAPIs.RemoveVBAMoulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpFileNamesToRemove);
+                string[] tmpModuleNamesToRemove = new string[] { onlyOneMacroModuleName.ToLower() };
+                this.mCoreAPIs.RemoveVBAModulesInAllWorkbooks(this.mAllWorkBooksBaseInfoMap, tmpModuleNamesToRemove);
             }
             catch (Exception e)
             {
-                AppLogger.Error("exception at reults processVirusResults:\n" + e.StackTrace);
+                AppLogger.Error("exception at ProcessVirusResults:\n" + e.StackTrace);
             }
             return ret;
         }
