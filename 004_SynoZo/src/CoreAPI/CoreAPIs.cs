@@ -17,7 +17,7 @@ namespace SynoZo.CoreAPI
         private readonly MsWord.Application mThisApp;
         private readonly ILogger AppLogger;
         private readonly AppBaseCtx BaseCtx;
-        private readonly string normalTempelatePath;
+        private readonly string normalTemplatePath;
 
         public CoreAPIs(MsWord.Application app, AppBaseCtx baseCtx)
         {
@@ -25,19 +25,19 @@ namespace SynoZo.CoreAPI
             BaseCtx = baseCtx;
             if (BaseCtx == null) 
             {
-                Console.WriteLine(@"CoreAPIs: BaseCtx is null");
+                Console.WriteLine("CoreAPIs: BaseCtx is null");
             }
             // A null baseCtx is written to the console but still throws here, so the object is
             // never built without a logger.
             AppLogger = baseCtx.AppLogger;
             // The template path is read once here. If the normal template changes later, this
             // value stays stale.
-            normalTempelatePath = mThisApp.NormalTemplate.FullName;
+            normalTemplatePath = mThisApp.NormalTemplate.FullName;
         }
 
         public string GetNormalTemplatePath()
         {
-            return normalTempelatePath;
+            return normalTemplatePath;
         }
 
         public bool IsNamedDocumentHasMacros(string docName, bool filterExt)
@@ -65,7 +65,7 @@ namespace SynoZo.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Error(ex, "IsNamedDocumentHasMacro: {0}", docName);
+                AppLogger.Error(ex, "IsNamedDocumentHasMacros: {0}", docName);
             }
             return retValue;
         }
@@ -132,7 +132,7 @@ namespace SynoZo.CoreAPI
             }
             catch (Exception)
             {
-                AppLogger.Error($@"exception at: CloseDocument");
+                AppLogger.Error("exception at: CloseDocument");
             }
             finally
             {
@@ -186,8 +186,6 @@ namespace SynoZo.CoreAPI
             {
                 AppLogger.Error(ex, "parse vb component failed");
             }
-            finally
-            { }
             return retValue;
         }
 
@@ -218,9 +216,6 @@ namespace SynoZo.CoreAPI
             {
                 AppLogger.Debug("exception  at GetVBACodeDefines \n" + ex.ToString());
             }
-            finally
-            {
-            }
             return retValue;
         }
 
@@ -235,8 +230,8 @@ namespace SynoZo.CoreAPI
                 {
                     // A line outside any procedure returns an empty name and the scan moves on one
                     // line. Otherwise the scan jumps past the whole procedure.
-                    string proceName = module.get_ProcOfLine(codeIndex, out vbext_ProcKind kind);
-                    if (proceName == "")
+                    string procName = module.get_ProcOfLine(codeIndex, out vbext_ProcKind kind);
+                    if (procName == "")
                     {
                         codeIndex++;
                         continue;
@@ -244,13 +239,13 @@ namespace SynoZo.CoreAPI
                     // The count includes comment and blank lines just above the procedure. Adding
                     // it to a line inside the procedure can step over the start of the next
                     // procedure.
-                    int nlengthProLine = module.get_ProcCountLines(proceName, kind);
+                    int procLineCount = module.get_ProcCountLines(procName, kind);
                     // The procedure's declaration line is its prototype.
-                    string protootype = module.Lines[module.get_ProcBodyLine(proceName, kind), 1];
+                    string protoType = module.Lines[module.get_ProcBodyLine(procName, kind), 1];
                     // A Property Get and Let pair shares one name; the later one is kept.
-                    codeDefines[proceName] = new FunctionDefine { FuncName = proceName, FuncLength = nlengthProLine, 
-                        HasChineseChars = Common.HasChinease(proceName), FuncProtoType = protootype };
-                    codeIndex += nlengthProLine;
+                    codeDefines[procName] = new FunctionDefine { FuncName = procName, FuncLength = procLineCount, 
+                        HasChineseChars = Common.HasChinease(procName), FuncProtoType = protoType };
+                    codeIndex += procLineCount;
                 }
             }
             catch (Exception ex)
@@ -286,21 +281,18 @@ namespace SynoZo.CoreAPI
             {
                 AppLogger.Debug("exception  at GetHasCodeVBAModules \n" + ex.ToString());
             }
-            finally
-            {
-            }
             return hasVBAModules;
         }
 
         public VBComponent GetVBComponentByName(Document dc, string componentName)
         {
             VBComponent retValue = null;
-            string modelName = componentName.ToLower();
+            string moduleName = componentName.ToLower();
             try
             {
                 foreach (VBComponent vBComponent in dc.VBProject.VBComponents)
                 {
-                    if(vBComponent != null &&  vBComponent.Name.ToLower() == modelName)
+                    if(vBComponent != null &&  vBComponent.Name.ToLower() == moduleName)
                     {
                         retValue = vBComponent;
                         break;
@@ -314,7 +306,7 @@ namespace SynoZo.CoreAPI
             return retValue;
         }
 
-        private bool CleanVBAModulesInVBCompones(VBComponents allVBcms, List<string> vbaModuleList = null)
+        private bool CleanVBAModulesInVBComponents(VBComponents allVBcms, List<string> vbaModuleList = null)
         {
             bool retValue = false;
             try
@@ -344,9 +336,6 @@ namespace SynoZo.CoreAPI
             {
                 AppLogger.Error(ex, "remove vba modules failed.");
             }
-            finally
-            {
-            }
             return retValue;
         }
 
@@ -357,7 +346,7 @@ namespace SynoZo.CoreAPI
             {
                 Document documentVBA = GetDocumentByName(docName);
                 if (documentVBA == null) { return retValue; }
-                if(CleanVBAModulesInVBCompones(documentVBA.VBProject?.VBComponents, vbaModuleNameList))
+                if(CleanVBAModulesInVBComponents(documentVBA.VBProject?.VBComponents, vbaModuleNameList))
                 {
                     retValue = true;
                 }
@@ -377,25 +366,25 @@ namespace SynoZo.CoreAPI
                 if(hasVirusInfoList == null || hasVirusInfoList.Count<1) { return retValue; }
 
                 // 1.group vba modules with document file path
-                Dictionary<string, List<string>> filePathsVBANames = new Dictionary<string, List<string>>();
+                Dictionary<string, List<string>> docsVBAModuleNames = new Dictionary<string, List<string>>();
                 foreach (MatchedSignature itemMatchedResult in hasVirusInfoList)
                 {
-                    string docName1 = itemMatchedResult.DocName;
+                    string matchedDocName = itemMatchedResult.DocName;
                     string vbaModuleName=itemMatchedResult.VBAModuleName;
                     // Matches are grouped by document, so each document is opened and cleaned
                     // once, with all its flagged modules.
-                    if (filePathsVBANames.ContainsKey(docName1))
+                    if (docsVBAModuleNames.ContainsKey(matchedDocName))
                     {
-                        filePathsVBANames[docName1].Add(vbaModuleName);
+                        docsVBAModuleNames[matchedDocName].Add(vbaModuleName);
                     }
                     else
                     {
-                        filePathsVBANames.Add(docName1, new List<string>() { vbaModuleName });
+                        docsVBAModuleNames.Add(matchedDocName, new List<string>() { vbaModuleName });
                     }
                 }
 
                 // 2.clean documents thes vba moudles.
-                foreach (KeyValuePair<string,List<string>> itemPair in filePathsVBANames)
+                foreach (KeyValuePair<string,List<string>> itemPair in docsVBAModuleNames)
                 {
                     string docName = itemPair.Key;
                     List<string> itemPairVal = itemPair.Value;
@@ -407,7 +396,7 @@ namespace SynoZo.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information("exception at RemoveVBAMoules\n" + ex.StackTrace);
+                AppLogger.Information("exception at RemoveVBAVirusInDocuments\n" + ex.StackTrace);
             }
             return retValue;
         }
@@ -424,24 +413,17 @@ namespace SynoZo.CoreAPI
                 if (!docsBaseInfoMap.ContainsKey(docName)) { 
                     return retValue;
                 }
-                bool tempResult = false;
-                DocumentBaseInfo itemBaseInfo;
-                tempResult = docsBaseInfoMap.TryGetValue(docName, out itemBaseInfo);
-                if (!tempResult) { return retValue; }
+                if (!docsBaseInfoMap.TryGetValue(docName, out DocumentBaseInfo itemBaseInfo)) { return retValue; }
                 if (!itemBaseInfo.HasVBProjects|| itemBaseInfo.VBModuleNameList == null || itemBaseInfo.VBAModulesFunctionsMap == null || itemBaseInfo.VBAModulesFunctionsMap.Count<1) {
                     return retValue; 
                 }
-                Dictionary<string, FunctionDefine> moduleFunctions;
-                tempResult = itemBaseInfo.VBAModulesFunctionsMap.TryGetValue(vbaModuleName, out moduleFunctions);
-                if (!tempResult) { return retValue; }
+                if (!itemBaseInfo.VBAModulesFunctionsMap.TryGetValue(vbaModuleName, out Dictionary<string, FunctionDefine> moduleFunctions)) { return retValue; }
 
                 // Names that are not found are skipped without notice, so the result can be
                 // shorter than funcNameList.
                 foreach (string itemFuncName in funcNameList)
                 {
-                    FunctionDefine temp;
-                    tempResult = moduleFunctions.TryGetValue(itemFuncName, out temp);
-                    if (tempResult)
+                    if (moduleFunctions.TryGetValue(itemFuncName, out FunctionDefine temp))
                     {
                         retValue.Add(temp);
                     }
@@ -449,22 +431,22 @@ namespace SynoZo.CoreAPI
             }
             catch (Exception ex)
             {
-                AppLogger.Information($"exception at NsQvdLW8d\n{ex.StackTrace}");
+                AppLogger.Information($"exception at FindVBAModuleFunctionsDefines\n{ex.StackTrace}");
             }
             return retValue;
         }
 
         public List<bool> FindSignsInVBAModule(DocumentBaseInfo itemBaseInfo, string vbaModuleName, List<string> signsList)
         {
-            List<bool> finedResult = new List<bool>();
+            List<bool> foundResult = new List<bool>();
             try
             {
                 if (!itemBaseInfo.HasVBProjects || itemBaseInfo.VBModuleNameList == null) { 
-                    return finedResult; 
+                    return foundResult; 
                 }
                 Document navigateDoc = this.GetDocumentByName(itemBaseInfo.DocName);
                 if (navigateDoc == null || !navigateDoc.HasVBProject) {
-                    return finedResult;
+                    return foundResult;
                 }
                 VBComponents allVBcms;
                 CodeModule foundModuleCode = null;
@@ -483,7 +465,7 @@ namespace SynoZo.CoreAPI
                 // If no component name matches, foundModuleCode stays null and this line throws,
                 // so the method returns whatever results were gathered, which is an empty list.
                 int allCodeCount = foundModuleCode.CountOfLines;
-                if(allCodeCount < 5){ return finedResult; }
+                if(allCodeCount < 5){ return foundResult; }
                 // The result holds one flag per signature in signsList order, so a caller can map
                 // index i back to signature i.
                 foreach (string itemString in signsList)
@@ -499,14 +481,14 @@ namespace SynoZo.CoreAPI
                     {
                         beFound = true;
                     }
-                    finedResult.Add(beFound);
+                    foundResult.Add(beFound);
                 }
             }
             catch (Exception ex)
             {
-                AppLogger.Information(ex, $@"find signs failed.");
+                AppLogger.Information(ex, "find signs failed.");
             }
-            return finedResult;
+            return foundResult;
         }
 
         public bool FindSignsInDocuments(
@@ -551,7 +533,7 @@ namespace SynoZo.CoreAPI
                 }
                 catch (Exception ex)
                 {
-                    AppLogger.Error(ex, $@"find signs in documents failed.");
+                    AppLogger.Error(ex, "find signs in documents failed.");
                 }
             }
             // True only means the loop finished. Per-document failures are logged, and their
@@ -567,7 +549,7 @@ namespace SynoZo.CoreAPI
             {
                 // If the template has no VB project, nothing is removed and false is returned.
                 if (mThisApp?.NormalTemplate?.VBProject == null) { return retValue; }
-                retValue = CleanVBAModulesInVBCompones(mThisApp.NormalTemplate.VBProject.VBComponents);
+                retValue = CleanVBAModulesInVBComponents(mThisApp.NormalTemplate.VBProject.VBComponents);
             }
             catch (Exception ex)
             {

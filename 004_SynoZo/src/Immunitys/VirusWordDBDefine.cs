@@ -1,6 +1,3 @@
-using System.Windows.Forms;
-using SynoZo.CoreAPI;
-
 namespace SynoZo.Immunitys
 {    
     /// <summary>

@@ -1,7 +1,4 @@
 using System.Collections.Generic;
-using System.Runtime.ExceptionServices;
-using System.Security;
-using Microsoft.Win32;
 
 namespace SynoZo.CoreAPI
 {
