@@ -54,7 +54,7 @@ namespace TelmeVex
             ScanCleanResult result = Scanner.ScanCleanVirus();
             if (result.VirusID != VirusIDS.Notavirus)
             {
-                Addin.OnScanVirusComplated(true, result.VirusName, result.Cleaned);
+                Addin.OnScanVirusCompleted(true, result.VirusName, result.Cleaned);
                 Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_ExcelAddinProtectScanData, result);
             }
             var greyInfo = Scanner.GetWorkbooksGreyMacrosInfo();

@@ -54,7 +54,7 @@ namespace SynoZo
         {
             if (Scanner.ScanCleanVirus(out VirusWordDBDefine virus, out bool cleaned))
             {
-                Addin.OnScanVirusComplated(true, virus.VirusName, cleaned);
+                Addin.OnScanVirusCompleted(true, virus.VirusName, cleaned);
                 Addin.ReportFeedBack(RpcBase.FeedBackDataType.FeedBackDataType_WordAddinProtectScanData, new { virus.VirusID, virus.VirusName, Cleaned = cleaned });
             }
             var greyInfo = Scanner.GetDocumentsGreyMacrosInfo();

@@ -462,7 +462,7 @@ namespace TelmeVex.CoreAPI
                     {
                         FuncName = funcName,
                         FuncLength = functionLength,
-                        HasChineseChars = Common.HasChinease(funcName),
+                        HasChineseChars = Common.HasChinese(funcName),
                         FuncProtoType = funcProtoType
                     };
                     // A Property Get and Let pair shares one name; the later one is kept.

@@ -69,7 +69,7 @@ namespace AlbeDor
             }
             catch (Exception ex)
             {
-                Console.WriteLine($"{ex.Message}");
+                Console.WriteLine(ex.Message);
             }
         }
     }

@@ -229,7 +229,7 @@ namespace AlbeDor
             return MacroDocumentExts.Contains(fileExt);
         }
 
-        public static bool HasChinease(string text)
+        public static bool HasChinese(string text)
         {
             return !string.IsNullOrEmpty(text) && Regex.IsMatch(text, @"[\u4e00-\u9fa5]");
         }

@@ -5,7 +5,6 @@ using System.Drawing;
 using System.Threading;
 using Serilog;
 using AppMutex;
-using System.Security.Policy;
 
 namespace AlbeDor
 {

@@ -86,7 +86,7 @@ namespace AlbeDor
         public event EventHandler<ProductRecommendDoneEventArgs> ProductRecommendLoaded;
         private Mutex UpdateMutex;
         //事件触发
-        public void OnScanVirusComplated(Boolean isVirus, string virusName, Boolean isCleaned)
+        public void OnScanVirusCompleted(Boolean isVirus, string virusName, Boolean isCleaned)
         {
             ScanVirusDoneEvent?.Invoke(this, new ScanVirusDoneEventArgs(isVirus, virusName, isCleaned));
         }
@@ -128,8 +128,8 @@ namespace AlbeDor
                 if (coreInstalledDir != "")
                 {
                     string oavcoreApp = Path.Combine(coreInstalledDir, "oavcore.exe");
-                    AppMutex.ExeMutex hmProc = new AppMutex.ExeMutex();
-                    if (!hmProc.IsExeRunning("oavcore"))
+                    AppMutex.ExeMutex exeMutex = new AppMutex.ExeMutex();
+                    if (!exeMutex.IsExeRunning("oavcore"))
                     {
                         AppLogger.Debug("core is stopped try restart it:" + oavcoreApp);
                         if (MessageBox.Show("Office安全助手需要启动防御引擎以保护您的文档，是否启动？", "提示", MessageBoxButtons.YesNo) == DialogResult.Yes)
@@ -329,15 +329,15 @@ namespace AlbeDor
             try
             {
                 AppLogger.Information("check guard plugins status");
-                if (BaseCtx.GRpcBaseClient.GetPluginsStatusInfoList(out var plisttsInfo))
+                if (BaseCtx.GRpcBaseClient.GetPluginsStatusInfoList(out var pluginsStatusInfo))
                 {
-                    if (plisttsInfo == null || plisttsInfo.PluginStatusInfoList == null || plisttsInfo.PluginStatusInfoList.Count < 1)
+                    if (pluginsStatusInfo == null || pluginsStatusInfo.PluginStatusInfoList == null || pluginsStatusInfo.PluginStatusInfoList.Count < 1)
                     {
                         AppLogger.Debug("not found any plugins exit checkGuardPluginsStatus");
                         return res;
                     }
 
-                    foreach (var pInfo in plisttsInfo.PluginStatusInfoList)
+                    foreach (var pInfo in pluginsStatusInfo.PluginStatusInfoList)
                     {
                         // Only plugins that should auto-start but are not running count as dead,
                         // and among them only the Synaptics immunity plugin is reported; the loop
@@ -368,7 +368,7 @@ namespace AlbeDor
             return res;
         }
 
-        public void ReportAddinActive(RpcBase.FeedBackDataType feedback_data_type)
+        public void ReportAddinActive(RpcBase.FeedBackDataType feedbackDataType)
         {
             AppLogger.Information("start reportAddinActive");
             // A VbaWarningLevel of 1 is reported as the vba engine, any other value as oavcore.
@@ -381,7 +381,7 @@ namespace AlbeDor
             {
                 Uuid = BaseCtx.UserMachineUuid,
                 AppVer = BaseCtx.AddinVersion,
-                DataType = feedback_data_type,
+                DataType = feedbackDataType,
                 Data = msgbytes
             };
             AppLogger.Debug("active report:" + feedBackMsg.ToString());
@@ -417,10 +417,10 @@ namespace AlbeDor
             frmAbout.Show();
         }
 
-        public void ShowGuardPluginDeadTipWindow(string DeadGuardPluginName)
+        public void ShowGuardPluginDeadTipWindow(string deadGuardPluginName)
         {
             var frmAbout = new UIForms.FrmAbout(BaseCtx.WebServerHost, BaseCtx.IniOp) { StartPosition = FormStartPosition.CenterScreen };
-            frmAbout.SetContent("Office安全助手-功能异常提醒", "部分插件运行异常，请扫描以上二维码联系我们,异常插件如下:", Color.Red, DeadGuardPluginName);
+            frmAbout.SetContent("Office安全助手-功能异常提醒", "部分插件运行异常，请扫描以上二维码联系我们,异常插件如下:", Color.Red, deadGuardPluginName);
             frmAbout.Show();
         }
 
@@ -432,19 +432,19 @@ namespace AlbeDor
         public async Task SyncThisAddinStatus(string addinId)
         {
             AppLogger.Information("syncThisAddinStatus");
-            int TickInterval = 0;
+            int tickInterval = 0;
             // The protecting flag is read once on entry, so later changes to IsProtecting are not
             // sent by this loop.
             bool autoStart = BaseCtx.IsProtecting;
             while (!BaseCtx.AppCancelTokenSource.IsCancellationRequested)
             {
-                TickInterval++;
+                tickInterval++;
                 // The counter resets after reaching 6, so with the one-second delay below the
                 // status is pushed to the engine about every six seconds until the context's token
                 // is cancelled.
-                if (TickInterval > 5)
+                if (tickInterval > 5)
                 {
-                    TickInterval = 0;
+                    tickInterval = 0;
                     //同步到插件守护
                     try
                     {

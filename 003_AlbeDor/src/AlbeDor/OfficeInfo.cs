@@ -30,10 +30,10 @@ namespace AlbeDor
         public bool IsOfficeStartUpDir(string dirPath)
         {
             if (string.IsNullOrEmpty(dirPath)) return false;
-            string deskFilePath =  dirPath.ToLower();
+            string lowerDirPath =  dirPath.ToLower();
             foreach (string path in officeStartUpDirs)
             {
-                if (deskFilePath.StartsWith(path))
+                if (lowerDirPath.StartsWith(path))
                     return true;
             }
             return false;
@@ -47,9 +47,9 @@ namespace AlbeDor
             try
             {
                 string keyPath = @"Excel.SheetMacroEnabled.12\shell\Open\command";
-                var currentUser = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(keyPath);
-                string officeOpenCommand = currentUser.GetValue("").ToString();
-                currentUser.Close();
+                var commandKey = Microsoft.Win32.Registry.ClassesRoot.OpenSubKey(keyPath);
+                string officeOpenCommand = commandKey.GetValue("").ToString();
+                commandKey.Close();
                 string officeAppPath = "";
                 if (officeOpenCommand.Contains("\""))
                 {
@@ -270,8 +270,8 @@ namespace AlbeDor
 
                 foreach (string mruName in mruNameList)
                 {
-                    string mruDfmPath = regMRUPath + "\\" + mruName + "\\File MRU";
-                    var filemruKeyObj = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(mruDfmPath);
+                    string fileMRUKeyPath = regMRUPath + "\\" + mruName + "\\File MRU";
+                    var filemruKeyObj = Microsoft.Win32.Registry.CurrentUser.OpenSubKey(fileMRUKeyPath);
                     if (filemruKeyObj != null)
                     {
                         string mruIndex = "";

@@ -50,13 +50,13 @@ namespace AlbeDor
             var file = Path.Combine(RootDir, PACKAGE_FILE_NAME);
             if (!File.Exists(file))
             {
-                outMsg = "lost file pakcage.json";
+                outMsg = "lost file package.json";
                 return outMsg;
             }
             string jsonText = File.ReadAllText(file);
             if (jsonText == null)
             {
-                outMsg = "read file pakcage.json failed";
+                outMsg = "read file package.json failed";
                 return outMsg;
             }
             try
@@ -66,7 +66,7 @@ namespace AlbeDor
             catch(Exception ex)
             {
                 Console.WriteLine(ex.ToString());
-                outMsg = "parse file pakcage.json failed";
+                outMsg = "parse file package.json failed";
             }
 
             return outMsg;

@@ -152,7 +152,7 @@ namespace AlbeDor
             Dictionary<string, string> versions, out UpdateInfo updateInfo)
         {
             updateInfo = null;
-            bool isUpdated = false;
+            bool hasUpdate = false;
             try
             {
                 string url = mServerHost + uri;
@@ -177,7 +177,7 @@ namespace AlbeDor
                         if (updateInfo != null && updateInfo.Url != null && updateInfo.Url.Length > 0 && updateInfo.Size > 1000)
                         {
                             mUpdateInfo = updateInfo;
-                            isUpdated = true;
+                            hasUpdate = true;
                         }
                     }
                 }
@@ -186,7 +186,7 @@ namespace AlbeDor
             {
                 mLogger.Error("update failed");
             }
-            return isUpdated;
+            return hasUpdate;
         }
 
         public bool SaveUpdateInfoToFile()

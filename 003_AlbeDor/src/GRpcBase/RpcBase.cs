@@ -122,13 +122,7 @@ namespace GRpcBase
         {
             get
             {
-                bool isConnected = false;
-                if (conn != null)
-                {
-                    isConnected = true;
-                }
-
-                return isConnected;
+                return conn != null;
             }
         }
 
@@ -137,7 +131,7 @@ namespace GRpcBase
         /// file between retries is picked up. Makes at most `retry` attempts with a one second
         /// pause after each failure; a retry of zero or less never tries and returns false.
         /// </summary>
-        public async Task<bool> StartRpcClientAsync(IniOperations IniOp, string clientVer, int retry)
+        public async Task<bool> StartRpcClientAsync(IniOperations iniOp, string clientVer, int retry)
         {
             bool IsSuccess = false;
 
@@ -146,7 +140,7 @@ namespace GRpcBase
             {
                 // "8469" is the fallback when the key is missing and matches DefaultPort; keep the
                 // two in step.
-                string coreServerPort = IniOp.ReadString("general", "ConnCorePort", "8469");
+                string coreServerPort = iniOp.ReadString("general", "ConnCorePort", "8469");
 
                 const string Loopback = "localhost";
                 string coreConnHostAddress = $"{Loopback}:{coreServerPort}";
@@ -192,7 +186,7 @@ namespace GRpcBase
                     {
                         AppLogger.Information("ConnectCoreRespCode: " + reply.RespCode.ToString());
 
-                        this.ConnectCoreRespCode = (int)reply.RespCode;
+                        this.ConnectCoreRespCode = reply.RespCode;
                     }
                 }
                 catch (System.Exception e)
@@ -649,9 +643,7 @@ namespace GRpcBase
             }
 
             // No try block here, unlike GetPluginsList, so an RPC failure reaches the caller.
-            var resp = grpcServiceClient.GetPluginsStatus(new ReqCommon { ClientID = (int)LorvadexClientId });
-
-            pluginsStatus = resp;
+            pluginsStatus = grpcServiceClient.GetPluginsStatus(new ReqCommon { ClientID = (int)LorvadexClientId });
 
             IsSuccess = true;
 
@@ -672,9 +664,7 @@ namespace GRpcBase
             try
             {
 
-                var resp = grpcServiceClient.GetGuardPlugins(new ReqCommon { ClientID = (int)LorvadexClientId });
-
-                pluginsList = resp;
+                pluginsList = grpcServiceClient.GetGuardPlugins(new ReqCommon { ClientID = (int)LorvadexClientId });
 
                 IsSuccess = true;
             }

@@ -244,7 +244,7 @@ namespace SynoZo.CoreAPI
                     string protoType = module.Lines[module.get_ProcBodyLine(procName, kind), 1];
                     // A Property Get and Let pair shares one name; the later one is kept.
                     codeDefines[procName] = new FunctionDefine { FuncName = procName, FuncLength = procLineCount, 
-                        HasChineseChars = Common.HasChinease(procName), FuncProtoType = protoType };
+                        HasChineseChars = Common.HasChinese(procName), FuncProtoType = protoType };
                     codeIndex += procLineCount;
                 }
             }
