@@ -6,6 +6,7 @@ using System.Threading;
 using System.Threading.Tasks;
 using System.Windows;
 using AlbeDor;
+using GRpcBase;
 using Serilog;
 using Application = System.Windows.Application;
 using MessageBox = System.Windows.MessageBox;
@@ -82,12 +83,12 @@ namespace LorvadexMain
             var frmSplash = new FrmSplash(LorvadexAppCtx);
             frmSplash.Show();
             MainWindow frmMain = null;
-            var MainWindowLoaded = false;
+            var mainWindowLoaded = false;
             // The main window is shown only after the splash closes and only if loading succeeded;
             // on failure the splash also closes but nothing is shown.
             frmSplash.Closed += (s, args) =>
             {
-                if (MainWindowLoaded)
+                if (mainWindowLoaded)
                 {
                     // ShowDialog keeps this handler blocked until the main window closes.
                     frmMain?.ShowDialog();
@@ -129,11 +130,11 @@ namespace LorvadexMain
                 await Dispatcher.InvokeAsync(() =>
                 {
                     AppLogger.Information("Init Main...");
-                    // The main window must be created on the UI thread, and MainWindowLoaded is
+                    // The main window must be created on the UI thread, and mainWindowLoaded is
                     // set before the splash closes so the Closed handler sees it.
                     frmMain = new MainWindow(LorvadexAppCtx, ArgsMgr, _ServiceBaseInfo);
                     frmMain.InitComponents();
-                    MainWindowLoaded = true;
+                    mainWindowLoaded = true;
                 });
 
                 // Closing the splash last triggers the Closed handler that shows the main window.
@@ -342,9 +343,9 @@ namespace LorvadexMain
                     return (result, errMsg);
                 }
 
-                // Codes 104 and 105 both mean the engine refuses service; the message includes the
-                // server host.
-                if (scanCleanClient.ConnectCoreRespCode == 105 || scanCleanClient.ConnectCoreRespCode == 104)
+                // A lost auto-start service or a broken app integrity both mean the engine refuses
+                // service; the message includes the server host.
+                if (scanCleanClient.ConnectCoreRespCode == (int)RpcBase.ERROR_CODE.ErrLostAutoService || scanCleanClient.ConnectCoreRespCode == (int)RpcBase.ERROR_CODE.ErrAppIntegrityIsBroken)
                 {
                     errMsg = LangManager.GetStr("CoreServiceIsDisabled", LorvadexAppCtx.WebServerHost);
                     return (result, errMsg);

@@ -63,10 +63,10 @@ namespace LorvadexMain
             // Buttons are disabled during install so a second click cannot launch the installer
             // twice.
             SetWorkStatus(true);
-            var InstallAddinApp = Path.Combine(AppCtx.AppDir, "OfficeAddInstaller.exe");
-            if (!File.Exists(InstallAddinApp))
+            var installAddinApp = Path.Combine(AppCtx.AppDir, "OfficeAddInstaller.exe");
+            if (!File.Exists(installAddinApp))
             {
-                AppLogger.Error("install office addin failed, " + InstallAddinApp + " not found");
+                AppLogger.Error("install office addin failed, " + installAddinApp + " not found");
                 MessageBox.Show(LangManager.GetStr("NotFoundAppItem", "OfficeAddInstaller.exe"),
                     LangManager.GetStr("NotFoundApp"), MessageBoxButton.OK, MessageBoxImage.Error);
                 SetWorkStatus(false);
@@ -78,7 +78,7 @@ namespace LorvadexMain
                 {
                     // The installer gets a fixed fifteen-second wait, then the registry decides
                     // success; a slower install is reported as failed.
-                    Common.RunApp(false, true, InstallAddinApp, "");
+                    Common.RunApp(false, true, installAddinApp, "");
                     Thread.Sleep(15000);
                     var isInstalled = OfficeInfo.IsAddinInstalledFromReg("Excel");
                     if (isInstalled)

@@ -7,12 +7,12 @@ namespace LorvadexMain
         /// <summary>
         /// Window title, a tip line above, and the read-only text listing result items.
         /// </summary>
-        public FrmResultItemsDetails(string frmTitle, string TipText, string Text)
+        public FrmResultItemsDetails(string frmTitle, string tipText, string text)
         {
             InitializeComponent();
             Title = frmTitle;
-            TitleLabel.Text = TipText;
-            ItemsListMemo.Text = Text;
+            TitleLabel.Text = tipText;
+            ItemsListMemo.Text = text;
 
         }
     }

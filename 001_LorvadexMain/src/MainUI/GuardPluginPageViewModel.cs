@@ -1,11 +1,3 @@
-using Newtonsoft.Json;
-using Newtonsoft.Json.Serialization;
-using RpcProto;
-using System.Runtime.CompilerServices;
-using System.Security.Principal;
-using System.Windows;
-using System.Windows.Controls;
-using System.Windows.Controls.Primitives;
 using System.Windows.Media;
 
 namespace LorvadexMain.MainUI

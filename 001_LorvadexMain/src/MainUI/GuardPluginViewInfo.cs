@@ -87,10 +87,10 @@ namespace LorvadexMain.MainUI
 
         private bool _IsRunning;
         /// <summary>
-        /// Bindings must use this exact spelling "IsRuning", since CallerMemberName reports the
+        /// Bindings must use this exact spelling "IsRunning", since CallerMemberName reports the
         /// property name, not the field _IsRunning.
         /// </summary>
-        public bool IsRuning
+        public bool IsRunning
         {
             get => _IsRunning;
             set

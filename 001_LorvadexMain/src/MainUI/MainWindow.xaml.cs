@@ -409,7 +409,7 @@ namespace LorvadexMain.MainUI
                     PluginName = item.PluginDefine.PluginName,
                     Description = item.PluginDefine.Description,
                     IsAutoRun = item.AutoStart,
-                    IsRuning = item.IsRunning,
+                    IsRunning = item.IsRunning,
                     StateText = item.StateText,
                 });
             }
@@ -427,7 +427,7 @@ namespace LorvadexMain.MainUI
                     var row = GuardPlugins.FirstOrDefault(p => p.PluginItemContent.PluginDefine.PluginId == info.PluginID);
                     if (row == null)
                         continue;
-                    row.IsRuning = info.IsRunning;
+                    row.IsRunning = info.IsRunning;
                     row.StateText = LangManager.GetStr(info.IsRunning ? "PluginRunning" : "PluginStopped");
                     row.StateTextColor = info.IsRunning ? Brushes.Green : Brushes.Red;
                     row.LastSyncTime = DateTimeOffset.FromUnixTimeSeconds(info.LastSyncSecond).LocalDateTime.ToString();
