@@ -167,7 +167,7 @@ namespace LorvadexMain
             ReloadLang();
 
             var appLogger = Common.InitAppLogger(Path.Combine(appCtx.UserProgramDataDir, "scanv1.log"), 3, false);
-            appCtx.SubLogger1 = appLogger;
+            appCtx.ScanLogger = appLogger;
 
             var package = new PackageParser(appCtx.AppDir);
             // A broken package stops startup in every case; OK only launches the repair tool

@@ -117,7 +117,7 @@ namespace AlbeDor
         public string? Uuid;
         public string? MachineIDHash;
 
-        public ILogger? SubLogger1;
+        public ILogger? ScanLogger;
         /// <summary>
         /// Loosely typed extension slot keyed by name, null until something registers into it.
         /// </summary>
